@@ -1,0 +1,21 @@
+#!/bin/bash
+# Starts the servers MelneRix's tests and local runs talk to, all on 127.0.0.1:
+# prosody (the XMPP server, config in stubs/prosody) with the test accounts, and the stand-ins in stubs/.
+# Safe to run again: what already listens is left running.
+set -e
+cd "$(dirname "$0")"
+STUBS="$(pwd)"
+RUN=/tmp/melnerix-prosody
+mkdir -p "$RUN"
+
+listening() { (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null; }
+wait_port() { for i in $(seq 1 120); do listening "$1" && return 0; sleep 0.5; done; echo "port $1 did not open" >&2; return 1; }
+
+# prosody
+if ! listening 5222; then
+    nohup prosody --config "$STUBS/prosody/prosody.cfg.lua" > "$RUN/stdout" 2>&1 &
+    wait_port 5222
+fi
+PCTL="prosodyctl --config $STUBS/prosody/prosody.cfg.lua"
+for user in alice bob carol dave erin; do $PCTL register $user localhost secret; done
+for user in fbalice fbbob; do $PCTL register $user chat.facebook.test secret; done
