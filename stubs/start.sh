@@ -19,3 +19,10 @@ fi
 PCTL="prosodyctl --config $STUBS/prosody/prosody.cfg.lua"
 for user in alice bob carol dave erin; do $PCTL register $user localhost secret; done
 for user in fbalice fbbob; do $PCTL register $user chat.facebook.test secret; done
+
+# the vendor's web services stand-in (stubs/WebServices) on 127.0.0.1:8088
+if ! listening 8088; then
+    dotnet build "$STUBS/WebServices" -c Release -o "$RUN/WebServices" -v q -nologo > "$RUN/webservices-build.log" 2>&1 || { cat "$RUN/webservices-build.log"; exit 1; }
+    nohup dotnet "$RUN/WebServices/WebServices.dll" 8088 > "$RUN/webservices.log" 2>&1 &
+    wait_port 8088
+fi

@@ -1,0 +1,7 @@
+namespace WebServices
+{
+    /// <summary>Registered number, update version, connectivity probe.</summary>
+    public partial class Service
+    {
+    }
+}
