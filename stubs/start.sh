@@ -19,3 +19,14 @@ fi
 PCTL="prosodyctl --config $STUBS/prosody/prosody.cfg.lua"
 for user in alice bob carol dave erin; do $PCTL register $user localhost secret; done
 for user in fbalice fbbob; do $PCTL register $user chat.facebook.test secret; done
+
+# gateway transports stand-in (stubs/Transport), a prosody component on 127.0.0.1:5347
+TRANSPORT_PID="$RUN/transport.pid"
+if ! { [ -f "$TRANSPORT_PID" ] && kill -0 "$(cat "$TRANSPORT_PID")" 2>/dev/null; }; then
+    dotnet build "$STUBS/Transport/Transport.csproj" -c Release -nologo -v q > "$RUN/transport-build.log" 2>&1 || { cat "$RUN/transport-build.log" >&2; exit 1; }
+    rm -f "$RUN/transport.ready"
+    nohup dotnet "$STUBS/Transport/bin/Release/net10.0/Transport.dll" "$RUN/transport.ready" > "$RUN/transport.log" 2>&1 &
+    echo $! > "$TRANSPORT_PID"
+fi
+for i in $(seq 1 120); do [ -f "$RUN/transport.ready" ] && break; sleep 0.5; done
+[ -f "$RUN/transport.ready" ] || { echo "transport stand-in did not connect (see $RUN/transport.log)" >&2; exit 1; }
