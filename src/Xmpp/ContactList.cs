@@ -227,7 +227,7 @@ namespace Xmpp
                     // Any presence type other than the enum default counts as online (SortExpr 0);
                     // the default counts as offline (1). The online counts and searches rely on
                     // SortExpr != 1.
-                    cd.SortExpr = presence.TypeEnum != default(Xmpp.PresenceType) ? 0 : 1;
+                    cd.SortExpr = presence.TypeEnum != default(Presence.PresenceType) ? 0 : 1;
 
                     if (presence.Show == null)
                         cd.Status = presence.Type;
@@ -252,7 +252,7 @@ namespace Xmpp
                 }
                 else
                 {
-                    cd.SortExpr = presence.TypeEnum != default(Xmpp.PresenceType) ? 0 : 1;
+                    cd.SortExpr = presence.TypeEnum != default(Presence.PresenceType) ? 0 : 1;
                     if (presence.Show == null)
                         cd.Status = presence.Type;
                     else

@@ -49,7 +49,8 @@ namespace Xmpp
         AIM,
         Twitter,
         VSip,
-        Facebook
+        Facebook,
+        WebDialer
     }
     interface IXmppClient
     {

@@ -6,7 +6,6 @@ using Xmpp;
 using Xmpp.Protocol;
 using AutenticationResult = Xmpp.Protocol.Authentication.AutenticationResult;
 using Xmpp.Connectivity;
-using IxleLio.Common.Services.Messenger.Gateways;
 
 namespace Xmpp
 {
@@ -293,7 +292,7 @@ namespace Xmpp
                 // A "404" error code is never passed to subscribers. Every other code raises
                 // OnGatewayRegisterError with the gateway worked out from the sender's host, for
                 // example "yahoo.server" gives Yahoo.
-                if (!ErrorCode.Equals("404"))
+                if (!"404".Equals(ErrorCode))
                 {
                     OnGatewayRegisterError(XmppClient.GetGatewayType(From.Host));
                 }
@@ -656,7 +655,7 @@ namespace Xmpp
                 IxleLio.Common.Services.Messenger.Services services = IxleLio.Common.Services.Messenger.Services.GetInstance();
                 // Presence from a gateway the user has not registered is dropped entirely,
                 // including OnPresenceReceived.
-                if (services.GetServiceStatus(GetGatewayType(xid.Host)) == GatewayStatus.NotRegistered)
+                if (services.GetServiceStatus(GetGatewayType(xid.Host)) == IxleLio.Common.Services.Messenger.Services.ServiceStatus.NotRegistered)
                     return;
 
                 ContactDetails ctd = null;
@@ -1024,13 +1023,7 @@ namespace Xmpp
         /// <param name="Text">The body of the text</param>
         public void SendMessage(XmppId MessageTo, string Text)
         {
-            // "&" must be escaped first. Otherwise the "&" inside "&lt;" and "&gt;" would be
-            // escaped twice, for example "<" would become "&amp;lt;". Quotes are not escaped. A
-            // null Text throws.
-            Text = Text.Replace("&", "&amp;");
-            Text = Text.Replace("<", "&lt;");
-            Text = Text.Replace(">", "&gt;");
-
+            // The text goes as given: GetMessagePacket escapes it once for the XML.
             connection.Write(Xmpp.Protocol.Message.GetMessagePacket(MessageTo, Account.XID, Text));
         }
 
@@ -1041,10 +1034,7 @@ namespace Xmpp
         /// <param name="messsage">Message inside each presence</param>
         public void SetMyPresence(Presence.PresenceType presenceType, string messsage)
         {
-            // Same escaping order as SendMessage. A null message throws.
-            messsage = messsage.Replace("&", "&amp;");
-            messsage = messsage.Replace("<", "&lt;");
-            messsage = messsage.Replace(">", "&gt;");
+            // As in SendMessage, the text goes as given: GetMyPresencePacket escapes it once.
             // The client presence types map to the words sent on the wire. Any other type sends
             // nothing.
             switch (presenceType)
@@ -1205,6 +1195,11 @@ namespace Xmpp
         /// Returns the sub-domain prefix used to build gateway hosts. None gives "".
         /// </summary>
         public string GetGatewayName(GatewayType gateway)
+        {
+            return GatewayName(gateway);
+        }
+
+        public static string GatewayName(GatewayType gateway)
         {
             switch (gateway)
             {

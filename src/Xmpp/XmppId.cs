@@ -51,7 +51,7 @@ namespace Xmpp {
 			this.resource = resource;
 		}
 
-  
+		public XmppId(string login, string host) : this(login, host, null) { }
 
 		public XmppId(string xmppstrid) {
 			Parse(xmppstrid);

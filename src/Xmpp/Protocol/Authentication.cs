@@ -15,7 +15,8 @@ namespace Xmpp.Protocol
             Authorized,
             Unauthorized,
             Unauthorized401,
-            InvalidPacket
+            InvalidPacket,
+            Success = Authorized
         };
         
         /// <summary>

@@ -59,7 +59,7 @@ namespace Xmpp.Protocol
 		internal static string GetRosterPacket(XmppId From)
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            sb.Append("<iq type=\"get\" ");
+            sb.Append("<iq type=\"get\" id=\"roster1\" ");
 			sb.Append("><query xmlns=\"jabber:iq:roster\"></query></iq>");
 			return sb.ToString();
 		}
@@ -432,14 +432,14 @@ namespace Xmpp.Protocol
 					case "auth":
 						if (type.Equals("error"))
 						{
-							if (errorCode.Equals("500"))
+							if ("500".Equals(errorCode))
 								return ResponseType.Unknown;
 							else
 								return ResponseType.InvalidCredentialsResponse;
 						}
 						return ResponseType.ValidCredentialsResponse;
 					case "XmppBind":
-						if (type.Equals("error") && errorCode.Equals("503"))
+						if (type.Equals("error") && "503".Equals(errorCode))
 							return ResponseType.TryLater;
 						break;
 					case "remove1":

@@ -121,9 +121,9 @@ namespace Xmpp.Protocol
 
             sb.Append("<presence");
             sb.Append(" from='" + XID.ToString() + "'");
-            if (presence.Gateway != GatewayType.Jabber)
+            if (presence.Gateway != GatewayType.None)
             {
-                sb.Append(" to='" + Xmpp.GetGatewayName(presence.Gateway) + "." + XID.Host + "'");
+                sb.Append(" to='" + XmppClient.GatewayName(presence.Gateway) + "." + XID.Host + "'");
             }
             else
             {
