@@ -3,7 +3,6 @@ using System;
 using WelleNo.WebDialerUtils;
 using System.Windows;
 using WelleNo;
-using DraveRo.Utils;
 using System.Windows.Input;
 using DraveRo.Configuration;
 using System.Diagnostics;

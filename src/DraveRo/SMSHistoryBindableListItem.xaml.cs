@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using WelleNo;
 using WelleNo.Common;
 using WelleNo.Common.Services.Messenger;
-using WelleNo.Common.Collections;
 
 namespace DraveRo
 {

@@ -56,6 +56,7 @@ namespace WelleNo
         public string Build = String.Empty;
         public string Version = string.Empty;
         public string ReleaseVersion = string.Empty;
+        public string InternetConnectivityURL = string.Empty;
 
 
 
@@ -124,6 +125,7 @@ namespace WelleNo
             // IMServer, FBServer, SIPPort, RegisteredNumberURL, CountryCodeURL and
             // SupportedGatewaysURL.
             this.ReleaseVersion = (string)Registry.GetValue(testRegister, "BuildVersion", string.Empty);
+            this.InternetConnectivityURL = (string)Registry.GetValue(testRegister, "InternetConnectivityURL", string.Empty);
 
         }
 

@@ -33,11 +33,16 @@ namespace DraveRo.WebDialerUtils
 
         #region Constructor
         /// <summary>
-        /// Nothing is set up here; CheckForInternetConnectivity must be called for any event to
-        /// fire.
+        /// Only the probe address is set here (registry InternetConnectivityURL, the built-in one
+        /// when that is empty); CheckForInternetConnectivity must be called for any event to fire.
         /// </summary>
         public InternetConectivityManager()
         {
+            string url = WelleNo.CommandLine.GetInstance().InternetConnectivityURL;
+            if (!String.IsNullOrEmpty(url))
+            {
+                InternetConectivityURL = url;
+            }
         }
         #endregion Constructor
 
