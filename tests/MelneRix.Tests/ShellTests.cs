@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Specialized;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using DraveRo.Properties;
 using DraveRo.WebDialerUtils;
@@ -21,21 +23,16 @@ namespace MelneRix.Tests
         public const string WebServices = "http://127.0.0.1:8088/";
         private const string Key = @"HKEY_CURRENT_USER\Software\Zenbenex\MelneRix";
 
+        /// <summary>
+        /// Imports src/MelneRix.reg (copied beside the tests) into the registry CommandLine reads.
+        /// </summary>
         static ShellRegistry()
         {
-            Registry.SetValue(Key, "CompanyName", "Zenbenex");
-            Registry.SetValue(Key, "IMServer", "localhost");
-            Registry.SetValue(Key, "IMServerPort", "5222");
-            Registry.SetValue(Key, "FBServer", "chat.facebook.test");
-            Registry.SetValue(Key, "FBServerPort", "5222");
-            Registry.SetValue(Key, "PresenceServer", "localhost");
-            Registry.SetValue(Key, "PresenceServerPort", "5222");
-            Registry.SetValue(Key, "SIPServer", "127.0.0.1");
-            Registry.SetValue(Key, "SIPPort", "5060");
-            Registry.SetValue(Key, "BuildVersion", "1.0.0.0");
-            Registry.SetValue(Key, "RegisteredNumberURL", WebServices + "registerednumber");
-            Registry.SetValue(Key, "ApplicationUpdateURL", WebServices + "latestversion");
-            Registry.SetValue(Key, "InternetConnectivityURL", WebServices + "connectivity");
+            string reg = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MelneRix.reg");
+            foreach (Match value in Regex.Matches(File.ReadAllText(reg), "^\"(\\w+)\"=\"(.*)\"\\s*$", RegexOptions.Multiline))
+            {
+                Registry.SetValue(Key, value.Groups[1].Value, value.Groups[2].Value);
+            }
         }
 
         public static CommandLine CommandLine
