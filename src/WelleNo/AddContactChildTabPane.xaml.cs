@@ -6,11 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Text.RegularExpressions;
 using IxleLio.Common.Services;
-using IxleLio.Common.Services.Configuration;
-using IxleLio.Common.Services.Localization;
 using IxleLio.Common.Services.Messenger;
-using IxleLio.Common.Services.Messenger.Exceptions;
-using IxleLio.Common.Services.Messenger.Messages;
 
 namespace WelleNo
 {
@@ -221,7 +217,7 @@ namespace WelleNo
             Services messengerService = Services.GetInstance();
             // This runs before validation, so an offline gateway is reported even for a malformed
             // id.
-            if (messengerService.GetServiceStatus(gateway) == Xmpp.Presence.Availability.Offline)
+            if (messengerService.GetServiceStatus(gateway) != Services.ServiceStatus.LoggedIn)
             {
                 MessageBox.Show("Please log into the selected gateway before adding its contact.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK);
                 return;

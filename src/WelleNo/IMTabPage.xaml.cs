@@ -10,10 +10,8 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.IO;
 using DraveRo;
-using DraveRo.Codebase;
 using IxleLio.Configuration;
 using IxleLio.UI.Common;
-using MelneRix.UI;
 using IxleLio.Common.Services.Messenger;
 using System.Security.Cryptography;
 
@@ -602,18 +600,18 @@ namespace WelleNo
             client.OnVCardReceived += new Xmpp.XmppClient.VCardReceived(client_OnVCardReceived);
             client.OnAuthenticationResponse += new Xmpp.XmppClient.AuthResponse(client_OnAuthenticationResponse);
             client.OnRawPacketReceived += new Xmpp.XmppClient.RawPacketReceived(client_OnRawPacketReceived);
-            client.OnRosterItemRemoved += new WelleNo.Xmpp.XmppClient.RosterItemRemoved(client_OnRosterItemRemoved);
-            client.OnAddRequest += new WelleNo.Xmpp.XmppClient.AddRequest(client_OnAddRequest);
-            client.OnMessageReceived += new WelleNo.Xmpp.XmppClient.MessageReceived(client_OnMessageReceived);
-            client.OnGatewayLoggedIn += new WelleNo.Xmpp.XmppClient.GatewayLoggedIn(client_OnGatewayLoggedIn);
-            client.OnGatewayLoggedOut += new WelleNo.Xmpp.XmppClient.GatewayLoggedIn(client_OnGatewayLoggedOut);
-            client.OnGatewayUnregistered += new WelleNo.Xmpp.XmppClient.GatewayRegistered(client_OnGatewayUnregistered);
-            client.OnGatewayRegisterError += new WelleNo.Xmpp.XmppClient.GatewayRegistered(client_OnGatewayRegisterError);
-            client.OnConnectionError += new WelleNo.Xmpp.XmppClient.ConnectionError(client_OnConnectionError);
-            client.OnConnectionEstablished += new WelleNo.Xmpp.XmppClient.ConnectionEstablished(client_OnConnectionEstablished);
-            client.OnDisconnect += new WelleNo.Xmpp.XmppClient.Disconnected(client_OnDisconnect);
-            client.OnRegistrationReceived += new WelleNo.Xmpp.XmppClient.RegistrationReceived(client_OnRegistrationReceived);
-            client.OnPresenceReceived += new WelleNo.Xmpp.XmppClient.PresenceReceived(client_OnPresenceReceived);
+            client.OnRosterItemRemoved += new Xmpp.XmppClient.RosterItemRemoved(client_OnRosterItemRemoved);
+            client.OnAddRequest += new Xmpp.XmppClient.AddRequest(client_OnAddRequest);
+            client.OnMessageReceived += new Xmpp.XmppClient.MessageReceived(client_OnMessageReceived);
+            client.OnGatewayLoggedIn += new Xmpp.XmppClient.GatewayLoggedIn(client_OnGatewayLoggedIn);
+            client.OnGatewayLoggedOut += new Xmpp.XmppClient.GatewayLoggedIn(client_OnGatewayLoggedOut);
+            client.OnGatewayUnregistered += new Xmpp.XmppClient.GatewayRegistered(client_OnGatewayUnregistered);
+            client.OnGatewayRegisterError += new Xmpp.XmppClient.GatewayRegistered(client_OnGatewayRegisterError);
+            client.OnConnectionError += new Xmpp.XmppClient.ConnectionError(client_OnConnectionError);
+            client.OnConnectionEstablished += new Xmpp.XmppClient.ConnectionEstablished(client_OnConnectionEstablished);
+            client.OnDisconnect += new Xmpp.XmppClient.Disconnected(client_OnDisconnect);
+            client.OnRegistrationReceived += new Xmpp.XmppClient.RegistrationReceived(client_OnRegistrationReceived);
+            client.OnPresenceReceived += new Xmpp.XmppClient.PresenceReceived(client_OnPresenceReceived);
         }
 
         /// <summary>
@@ -622,17 +620,17 @@ namespace WelleNo
         /// </summary>
         private void InitializeFacebookClient()
         {
-            facebookClient.OnRosterReceived += new WelleNo.Xmpp.XmppClient.RosterReceived(facebookClient_OnRosterReceived);
-            facebookClient.OnVCardReceived += new WelleNo.Xmpp.XmppClient.VCardReceived(facebookClient_OnVCardReceived);
-            facebookClient.OnAuthenticationResponse += new WelleNo.Xmpp.XmppClient.AuthResponse(facebookClient_OnAuthenticationResponse);
-            facebookClient.OnRawPacketReceived += new WelleNo.Xmpp.XmppClient.RawPacketReceived(facebookClient_OnRawPacketReceived);
-            facebookClient.OnMessageReceived += new WelleNo.Xmpp.XmppClient.MessageReceived(facebookClient_OnMessageReceived);
-            facebookClient.OnConnectionError += new WelleNo.Xmpp.XmppClient.ConnectionError(facebookClient_OnConnectionError);
-            facebookClient.OnConnectionEstablished += new WelleNo.Xmpp.XmppClient.ConnectionEstablished(facebookClient_OnConnectionEstablished);
-            facebookClient.OnDisconnect += new WelleNo.Xmpp.XmppClient.Disconnected(facebookClient_OnDisconnect);
-            facebookClient.OnPresenceReceived += new WelleNo.Xmpp.XmppClient.PresenceReceived(facebookClient_OnPresenceReceived);
+            facebookClient.OnRosterReceived += new Xmpp.XmppClient.RosterReceived(facebookClient_OnRosterReceived);
+            facebookClient.OnVCardReceived += new Xmpp.XmppClient.VCardReceived(facebookClient_OnVCardReceived);
+            facebookClient.OnAuthenticationResponse += new Xmpp.XmppClient.AuthResponse(facebookClient_OnAuthenticationResponse);
+            facebookClient.OnRawPacketReceived += new Xmpp.XmppClient.RawPacketReceived(facebookClient_OnRawPacketReceived);
+            facebookClient.OnMessageReceived += new Xmpp.XmppClient.MessageReceived(facebookClient_OnMessageReceived);
+            facebookClient.OnConnectionError += new Xmpp.XmppClient.ConnectionError(facebookClient_OnConnectionError);
+            facebookClient.OnConnectionEstablished += new Xmpp.XmppClient.ConnectionEstablished(facebookClient_OnConnectionEstablished);
+            facebookClient.OnDisconnect += new Xmpp.XmppClient.Disconnected(facebookClient_OnDisconnect);
+            facebookClient.OnPresenceReceived += new Xmpp.XmppClient.PresenceReceived(facebookClient_OnPresenceReceived);
 
-            facebookClient.OnTryLater += new WelleNo.Xmpp.XmppClient.TryLater(facebookClient_OnTryLater);
+            facebookClient.OnTryLater += new Xmpp.XmppClient.TryLater(facebookClient_OnTryLater);
 
             fbRoosterTimer = new DispatcherTimer();
             fbRoosterTimer.Interval = new TimeSpan(0, 0, 10); // Request the roster after the interval 
@@ -775,6 +773,7 @@ namespace WelleNo
                     return;
                 }
                 gatewayServices.SetServiceStatus(Xmpp.GatewayType.Facebook, Services.ServiceStatus.LoggedIn);
+                fbRoosterTimer.Start();
                 return;
             }
             this.Dispatcher.BeginInvoke(new Xmpp.XmppClient.AuthResponse(this.facebookClient_OnAuthenticationResponse), result);
@@ -1190,16 +1189,16 @@ namespace WelleNo
         {
             try
             {
-                if (Message.MessageType == WelleNo.Xmpp.Protocol.Message.MessageTypes.Headline)
+                if (Message.MessageType == Xmpp.Protocol.Message.MessageTypes.Headline)
                     return;
-                else if (Message.MessageType == WelleNo.Xmpp.Protocol.Message.MessageTypes.Error)
+                else if (Message.MessageType == Xmpp.Protocol.Message.MessageTypes.Error)
                 {
                     // An error from a plain contact is shown as is. An error from a gateway
                     // unregisters that gateway and is reported as a failed sign-in for it.
-                    Xmpp.GatewayType gateway = WelleNo.Xmpp.XmppClient.GetGatewayType((string)Message.From);
+                    Xmpp.GatewayType gateway = Xmpp.XmppClient.GetGatewayType(Message.From.Host);
                     switch (gateway)
                     {
-                        case WelleNo.Xmpp.GatewayType.None:
+                        case Xmpp.GatewayType.None:
                             System.Windows.MessageBox.Show(Message.Body, Message.From.Login, MessageBoxButton.OK);
                             break;
                         default:
@@ -1341,7 +1340,7 @@ namespace WelleNo
                                 image = IMImages.DefaultContact;
                             // Pop-up notices are shown only for messages that start a new session.
                             // Later messages in an open session do not pop up.
-                            notify.AddNotification(image, client.ContactList.GetName(Message.From), "has sent you a message.", Message.From);
+                            notify.AddNotification(image, client.ContactList.GetName(Message.From), "has sent you a message.", new Xmpp.XmppId(Message.From.LoginEscape, Message.From.Host, null));
                             notify.ReleaseMouseCapture();
                             notify.ReleaseStylusCapture();
 
@@ -1498,7 +1497,7 @@ namespace WelleNo
                     {
                         Xmpp.ChatSession chatSession = sessions.GetAt(count);
                         if (chatSession != null)
-                            if (WelleNo.Xmpp.XmppClient.GetGatewayType(chatSession.id.Host, true) == gateway)
+                            if (Xmpp.XmppClient.GetGatewayType(chatSession.id.Host, true) == gateway)
                             {
                                 sessions.Sessions.RemoveAt(count);
                             }
@@ -1753,7 +1752,7 @@ namespace WelleNo
                             if (image == null)
                                 image = IMImages.DefaultContact;
 
-                            notify.AddNotification(image, client.ContactList.GetName(presence.From), "is now " + client.ContactList.GetStatus(presence.From), presence.From);
+                            notify.AddNotification(image, client.ContactList.GetName(presence.From), "is now " + client.ContactList.GetStatus(presence.From), new Xmpp.XmppId(presence.From.LoginEscape, presence.From.Host, null));
                             notify.ReleaseMouseCapture();
                             notify.ReleaseStylusCapture();
 
@@ -1919,7 +1918,7 @@ namespace WelleNo
             chatSubTabItem.IsSelected = true;
             chatPane.Visibility = Visibility.Visible;
             chatPane.GiveFocusToSendMessageTextBox();
-            WelleNo.Xmpp.ChatSession chatSession = sessions.GetSelected();
+            Xmpp.ChatSession chatSession = sessions.GetSelected();
             if (chatSession != null)
             {
                 chatSession.MessageCount = 0;
@@ -1936,21 +1935,21 @@ namespace WelleNo
         /// Twitter only changes its status. Facebook closes its own connection. Every other gateway
         /// clears its contacts and unregisters through the main client.
         /// </summary>
-        public void LogoutFromGateway(WelleNo.Xmpp.GatewayType gateway)
+        public void LogoutFromGateway(Xmpp.GatewayType gateway)
         {
             try
             {
                 switch (gateway)
                 {
-                    case WelleNo.Xmpp.GatewayType.Twitter:
-                        Services.GetInstance().SetServiceStatus(WelleNo.Xmpp.GatewayType.Twitter, Services.ServiceStatus.Loggout);
+                    case Xmpp.GatewayType.Twitter:
+                        Services.GetInstance().SetServiceStatus(Xmpp.GatewayType.Twitter, Services.ServiceStatus.Loggout);
                         break;
 
-                    case WelleNo.Xmpp.GatewayType.Facebook:
+                    case Xmpp.GatewayType.Facebook:
                         // Set before the connection is closed, so the error raised by closing is
                         // not reported.
                         facebookLoggingOut = true;
-                        Services.GetInstance().SetServiceStatus(WelleNo.Xmpp.GatewayType.Facebook, Services.ServiceStatus.Loggout);
+                        Services.GetInstance().SetServiceStatus(Xmpp.GatewayType.Facebook, Services.ServiceStatus.Loggout);
                         StopFacebookClient();
                         break;
 
@@ -1970,7 +1969,7 @@ namespace WelleNo
         /// Gateways other than Facebook need the main connection. Facebook connects on its own, so
         /// it is allowed through when the main client is offline.
         /// </summary>
-        public void LoginToGateway(WelleNo.Xmpp.GatewayType gateway)
+        public void LoginToGateway(Xmpp.GatewayType gateway)
         {
             try
             {
@@ -1982,42 +1981,42 @@ namespace WelleNo
                 p.TypeEnum = Xmpp.Protocol.Presence.PresenceType.Available;
                 switch (gateway)
                 {
-                    case WelleNo.Xmpp.GatewayType.WindowsLive:
+                    case Xmpp.GatewayType.WindowsLive:
                         if ((GlobalConfiguration.GatewaySettings.WindowsLive.UserId.Length > 0) && (GlobalConfiguration.GatewaySettings.WindowsLive.Password.Length > 0))
-                            client.RegisterService(GlobalConfiguration.GatewaySettings.WindowsLive.UserId, GlobalConfiguration.GatewaySettings.WindowsLive.Password, WelleNo.Xmpp.GatewayType.WindowsLive);
+                            client.RegisterService(GlobalConfiguration.GatewaySettings.WindowsLive.UserId, GlobalConfiguration.GatewaySettings.WindowsLive.Password, Xmpp.GatewayType.WindowsLive);
                         break;
 
-                    case WelleNo.Xmpp.GatewayType.Google:
+                    case Xmpp.GatewayType.Google:
                         if ((GlobalConfiguration.GatewaySettings.Google.UserId.Length > 0) && (GlobalConfiguration.GatewaySettings.Google.Password.Length > 0))
-                            client.RegisterService(GlobalConfiguration.GatewaySettings.Google.UserId, GlobalConfiguration.GatewaySettings.Google.Password, WelleNo.Xmpp.GatewayType.Google);
+                            client.RegisterService(GlobalConfiguration.GatewaySettings.Google.UserId, GlobalConfiguration.GatewaySettings.Google.Password, Xmpp.GatewayType.Google);
                         break;
 
-                    case WelleNo.Xmpp.GatewayType.Yahoo:
+                    case Xmpp.GatewayType.Yahoo:
                         if ((GlobalConfiguration.GatewaySettings.Yahoo.UserId.Length > 0) && (GlobalConfiguration.GatewaySettings.Yahoo.Password.Length > 0))
                         {
-                            client.RegisterService(GlobalConfiguration.GatewaySettings.Yahoo.UserId, GlobalConfiguration.GatewaySettings.Yahoo.Password, WelleNo.Xmpp.GatewayType.Yahoo);
-                            p.Gateway = WelleNo.Xmpp.GatewayType.Yahoo;
+                            client.RegisterService(GlobalConfiguration.GatewaySettings.Yahoo.UserId, GlobalConfiguration.GatewaySettings.Yahoo.Password, Xmpp.GatewayType.Yahoo);
+                            p.Gateway = Xmpp.GatewayType.Yahoo;
                         }
                         break;
 
-                    case WelleNo.Xmpp.GatewayType.Skype:
+                    case Xmpp.GatewayType.Skype:
                         if ((GlobalConfiguration.GatewaySettings.Skype.UserId.Length > 0) && (GlobalConfiguration.GatewaySettings.Skype.Password.Length > 0))
-                            client.RegisterService(GlobalConfiguration.GatewaySettings.Skype.UserId, GlobalConfiguration.GatewaySettings.Skype.Password, WelleNo.Xmpp.GatewayType.Skype);
+                            client.RegisterService(GlobalConfiguration.GatewaySettings.Skype.UserId, GlobalConfiguration.GatewaySettings.Skype.Password, Xmpp.GatewayType.Skype);
                         break;
 
-                    case WelleNo.Xmpp.GatewayType.Icq:
+                    case Xmpp.GatewayType.Icq:
                          if ((GlobalConfiguration.GatewaySettings.Icq.UserId.Length > 0) && (GlobalConfiguration.GatewaySettings.Icq.Password.Length > 0))
-                            client.RegisterService(GlobalConfiguration.GatewaySettings.Icq.UserId, GlobalConfiguration.GatewaySettings.Icq.Password, WelleNo.Xmpp.GatewayType.Icq);
+                            client.RegisterService(GlobalConfiguration.GatewaySettings.Icq.UserId, GlobalConfiguration.GatewaySettings.Icq.Password, Xmpp.GatewayType.Icq);
                         break;
 
-                    case WelleNo.Xmpp.GatewayType.AIM:
+                    case Xmpp.GatewayType.AIM:
                         if ((GlobalConfiguration.GatewaySettings.Aim.UserId.Length > 0) && (GlobalConfiguration.GatewaySettings.Aim.Password.Length > 0))
                         {
-                            client.RegisterService(GlobalConfiguration.GatewaySettings.Aim.UserId, GlobalConfiguration.GatewaySettings.Aim.Password, WelleNo.Xmpp.GatewayType.AIM);
-                            p.Gateway = WelleNo.Xmpp.GatewayType.AIM;
+                            client.RegisterService(GlobalConfiguration.GatewaySettings.Aim.UserId, GlobalConfiguration.GatewaySettings.Aim.Password, Xmpp.GatewayType.AIM);
+                            p.Gateway = Xmpp.GatewayType.AIM;
                         }
                         break;
-                    case WelleNo.Xmpp.GatewayType.Facebook:
+                    case Xmpp.GatewayType.Facebook:
                         if ((GlobalConfiguration.GatewaySettings.Facebook.UserId.Length > 0) && (GlobalConfiguration.GatewaySettings.Facebook.Password.Length > 0))
                         {
                             LoginToFacebook();
@@ -2123,7 +2122,7 @@ namespace WelleNo
             try
             {
                 LoggedInUserInfo loggedInUserInfo = LoggedInUserInfo.GetInstance();
-                WelleNo.Xmpp.VCard vCard = new WelleNo.Xmpp.VCard();
+                Xmpp.VCard vCard = new Xmpp.VCard();
                 loggedInUserInfo.NickName = nickName;
                 vCard.NickName = loggedInUserInfo.NickName;
                 client.SetVCard(vCard, null);
@@ -2145,7 +2144,7 @@ namespace WelleNo
             try
             {
                 LoggedInUserInfo loggedInUserInfo = LoggedInUserInfo.GetInstance();
-                WelleNo.Xmpp.VCard vCard = new WelleNo.Xmpp.VCard();
+                Xmpp.VCard vCard = new Xmpp.VCard();
 
                 // Use BASE64 to encode the file into bytes
                 string Result = Convert.ToBase64String(imageBytes, 0, imageBytes.Length);

@@ -6,13 +6,9 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.IO;
 using Microsoft.Win32;
-using IxleLio.Utilities;
 using System.Diagnostics;
-using Xmpp.Protocol.Client;
-using Xmpp.Protocol.Presence;
-using MelneRix.Framework;
+using static Xmpp.Protocol.Presence;
 using IxleLio.UI.Common;
-using IxleLio.UI.View.Runtime.Chat;
 using DraveRo.Configuration;
 using System.Windows.Controls.Primitives;
 using System.IO.Packaging;
@@ -107,9 +103,9 @@ namespace WelleNo
             {
                 CommandLine commandLines = CommandLine.GetInstance();
                 IMConfigurations config = IMConfigurations.GetInstance();
-                // The new picture is also saved on the configured entry for the command-line user
-                // name; a user not found there is skipped.
-                IMConfigurations.User user = config.GetUser(commandLines.UserName);
+                // The new picture is also saved on the configured entry of the signed-in user, stored
+                // under the number the user typed; a user not found there is skipped.
+                IMConfigurations.User user = config.GetUser(commandLines.UserProvidedNumber);
                 if (user != null)
                     user.UserImage = loggedInUserInfo.PersonalImage;
 

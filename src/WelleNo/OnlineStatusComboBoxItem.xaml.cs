@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Xmpp;
-using Xmpp.Protocol.Presence;
+using static Xmpp.Protocol.Presence;
 
 namespace WelleNo
 {
