@@ -305,6 +305,29 @@ namespace WelleNo
         {
             chatPane.OnSendMessage += new ChatChildTabPane.Action(chatPane_OnSendMessage);
             chatPane.OnCloseChatSession += new ChatChildTabPane.CloseChatSession(chatPane_OnCloseChatSession);
+            chatPane.OnSendNudge += new ChatChildTabPane.SendNudge(chatPane_OnSendNudge);
+        }
+
+        /// <summary>
+        /// Nudges the contact of the selected session, on the connection its messages go through.
+        /// </summary>
+        void chatPane_OnSendNudge()
+        {
+            try
+            {
+                Xmpp.ChatSession chatSession = sessions.GetSelected();
+                if (chatSession == null || !chatSession.AllowChat)
+                    return;
+
+                if (Xmpp.XmppClient.GetGatewayType(chatSession.id.Host) == Xmpp.GatewayType.Facebook)
+                    facebookClient.SendNudge(chatSession.id);
+                else
+                    client.SendNudge(chatSession.id);
+            }
+            catch (Exception generalException)
+            {
+                applicationLogger.ErrorException("Exception occurred while sending nudge from Chat Pane. " + generalException.Message + " - " + generalException.StackTrace, generalException);
+            }
         }
 
         /// <summary>

@@ -81,8 +81,8 @@ namespace Xmpp.Protocol
             {
                 foreach (XElement xe in xn.Elements())
                 {
-                    // Element names are compared with namespaces included, so a namespaced child
-                    // name never matches these cases.
+                    // Element names are compared with namespaces included; a nudge's buzz
+                    // element comes with its own namespace.
                     switch (xe.Name.ToString())
                     {
                         case "body":
@@ -91,6 +91,7 @@ namespace Xmpp.Protocol
                         // A nudge replaces any body read earlier; a body element after it
                         // overwrites the nudge text.
                         case "buzz":
+                        case "{http://www.jivesoftware.com/spark}buzz":
                             messageType = MessageTypes.Buzz;
                             body = "just sent you a nudge!";
                             break;
