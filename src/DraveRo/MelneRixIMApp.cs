@@ -14,7 +14,7 @@ namespace DraveRo
     /// </summary>
     class MelneRixIMApp : Application
     {
-        public IxleLio ixleLio { get; private set; }
+        public LordeNix._0.IxleLio ixleLio { get; private set; }
 
         #region Application Handling
         public MelneRixIMApp() { }
@@ -29,7 +29,7 @@ namespace DraveRo
                 base.OnStartup(e);
                 // The main window is created before the arguments are processed and shown only
                 // afterwards.
-                ixleLio = new IxleLio();
+                ixleLio = new LordeNix._0.IxleLio();
                 ProcessArgs(e.Args, true);
                 ixleLio.Show();
             }

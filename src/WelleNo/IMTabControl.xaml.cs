@@ -6,7 +6,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using Xmpp;
 using Xmpp.Protocol;
-using Xmpp.Version;
 using WelleNo.WebDialerUtils;
 
 namespace WelleNo

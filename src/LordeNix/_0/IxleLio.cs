@@ -20,7 +20,7 @@ using IxleLio.UI.Common;
 using WelleNo;
 using WelleNo.Common.Services.Messenger;
 using WelleNo.WebDialerUtils;
-using Xmpp.Protocol.Presence;
+using static Xmpp.Protocol.Presence;
 using Application = System.Windows.Application;
 using ContextMenu = System.Windows.Forms.ContextMenu;
 using MenuItem = System.Windows.Forms.MenuItem;
@@ -169,12 +169,13 @@ namespace LordeNix._0
             // It also creates the tray icon that ShowLoginPage uses.
             OnApplicationStarted();
             applicationUpdateCheckerThread = new Thread(new ThreadStart(ApplicationUpdateCheckerThread));
+            applicationUpdateCheckerThread.IsBackground = true;
             applicationUpdateCheckerThread.Start();
         }
 
         /// <summary>
-        /// Runs on a plain foreground thread that loops forever. miExit_Click aborts it before
-        /// shutdown. Any other exit path leaves it sleeping.
+        /// Runs on a background thread that loops forever, so it ends with the process whatever the
+        /// exit path; miExit_Click also aborts it before shutdown.
         /// </summary>
         private void ApplicationUpdateCheckerThread()
         {
@@ -448,6 +449,7 @@ namespace LordeNix._0
             // Set before logging out so that a login still in flight, completing through
             // imTabControl_OnUserLoggedIn, is ignored.
             UserCanceledAutoLogin = true;
+            reloginTimer.Stop();
             imTabControl_OnShowLoginScreen(true);
         }
 
@@ -789,11 +791,10 @@ namespace LordeNix._0
             try
             {
                 // Only saves when a session has configured gateway settings. The user is looked up
-                // by CommandLine.UserName, the full registered number, whereas the logout paths
-                // use UserProvidedNumber.
+                // by UserProvidedNumber, as the logout paths do.
                 if (GlobalConfiguration.GatewaySettings != null)
                 {
-                    IMConfigurations.User _user = imConfigurations.GetUser(CommandLine.GetInstance().UserName);
+                    IMConfigurations.User _user = imConfigurations.GetUser(CommandLine.GetInstance().UserProvidedNumber);
                     if (_user != null)
                     {
                         LoggedInUserInfo _loggedInUser = LoggedInUserInfo.GetInstance();
