@@ -96,6 +96,8 @@ namespace WelleNo
                 friendsTimelines_MouseLeftButtonDown(null, null);
                 whatsInYourMindPane.Reset();
                 twitterTimelinesPane.Reset();
+                // The emptied pane is filled whole again by the first timeline after the next sign-in.
+                timeline = null;
             }
             catch (Exception ex)
             {

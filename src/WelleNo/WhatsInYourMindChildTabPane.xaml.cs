@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using IxleLio.Twitter.VTTimeline;
+using static IxleLio.Twitter.VTTimeline;
 
 namespace WelleNo
 {
