@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using IxleLio.Twitter;
-using Microsoft.Win32;
 using WelleNo;
 using Xunit;
 
@@ -16,21 +15,12 @@ namespace MelneRix.Tests
     /// </summary>
     public static class TwitterTestSettings
     {
-        public const string RegistryKey = @"HKEY_CURRENT_USER\Software\Zenbenex\MelneRix";
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
 
         static TwitterTestSettings()
         {
-            Registry.SetValue(RegistryKey, "OAuthGeneratorURL", "http://127.0.0.1:8088/twitter/oauth");
-            Registry.SetValue(RegistryKey, "FriendsTimelineURL", "http://127.0.0.1:8088/twitter/friendstimeline");
-            Registry.SetValue(RegistryKey, "UpdateStatusURL", "http://127.0.0.1:8088/twitter/updatestatus");
-            Registry.SetValue(RegistryKey, "StatusReplyURL", "http://127.0.0.1:8088/twitter/reply");
-            Registry.SetValue(RegistryKey, "StatusRetweetURL", "http://127.0.0.1:8088/twitter/retweet");
-            Registry.SetValue(RegistryKey, "DirectMessageURL", "http://127.0.0.1:8088/twitter/directmessage");
-            // CommandLine's constructor parses these four ports.
-            foreach (var port in new[] { "IMServerPort", "FBServerPort", "PresenceServerPort", "SIPPort" })
-                if (Registry.GetValue(RegistryKey, port, null) == null)
-                    Registry.SetValue(RegistryKey, port, port == "SIPPort" ? "5060" : "5222");
+            // CommandLine reads the registry once per process: src/MelneRix.reg is imported first.
+            ShellRegistry.CommandLine.ToString();
         }
 
         /// <summary>The context the replies were posted to (as the UI thread's would be).</summary>
