@@ -586,6 +586,7 @@ namespace WelleNo
             dialerTabPage.LoginToSIP();
             smsTabPage.ShowProgressAnimation();
             imTabPage.LoginToIM();
+            UpdateSupportedGateways();
             try
             {
                 settingsTabPage.StartDetector();
