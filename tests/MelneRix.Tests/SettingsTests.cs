@@ -3,39 +3,17 @@ using System.Net;
 using System.Net.Sockets;
 using DraveRo.WebDialerUtils;
 using IxleLio.Common.Services.Messenger;
-using Microsoft.Win32;
 using WelleNo;
 using Xunit;
 
 namespace MelneRix.Tests
 {
-    /// <summary>
-    /// Registry values the settings tests need, set before the first CommandLine.GetInstance() of
-    /// the test process (to be merged into TestSettings.cs).
-    /// </summary>
-    public static class SettingsTestSettings
-    {
-        private const string Key = "HKEY_CURRENT_USER\\Software\\Zenbenex\\MelneRix";
-        private static bool applied;
-
-        public static void Apply()
-        {
-            if (applied) return;
-            applied = true;
-            Registry.SetValue(Key, "CompanyName", "Zenbenex");
-            Registry.SetValue(Key, "IMServerPort", "5222");
-            Registry.SetValue(Key, "FBServerPort", "5222");
-            Registry.SetValue(Key, "PresenceServerPort", "5222");
-            Registry.SetValue(Key, "SIPPort", "5060");
-            Registry.SetValue(Key, "SupportedGatewaysURL", "http://127.0.0.1:8088/supportedgateways");
-        }
-    }
-
     public class SettingsTests
     {
         public SettingsTests()
         {
-            SettingsTestSettings.Apply();
+            // CommandLine reads the registry once per process: src/MelneRix.reg is imported first.
+            ShellRegistry.CommandLine.ToString();
         }
 
         [Fact]
