@@ -1,10 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using WelleNo.ControlManager;
 using NLog;
 using Microsoft.Win32;
-using IxleLio.Common.Services.Contacts;
 using DraveRo.WebDialerUtils;
 using DraveRo;
 

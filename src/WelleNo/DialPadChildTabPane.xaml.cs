@@ -768,7 +768,7 @@ namespace WelleNo
                 textToDial = textToDial.Replace("+", "00");
 
                 // Call Zenbenex Number
-                MakeCall(new Xmpp.XmppId(textToDial), Xmpp.GatewayType.None);
+                MakeCall(new Xmpp.XmppId(textToDial, "zenbenex", null), Xmpp.GatewayType.None);
             }
             else if (CurrentActiveCallGateway == RecentContact.CallGateway.GTalk && service.GetServiceStatus(Xmpp.GatewayType.Google) == Services.ServiceStatus.LoggedIn)
             {

@@ -8,11 +8,11 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using DraveRo.Common;
-using IxleLio.IM.Frame;
 using WelleNo.WebDialerUtils;
 using Xmpp;
-using Xmpp.Protocol.Authentication;
-using Xmpp.Protocol.Presence;
+using Xmpp.Protocol;
+using static Xmpp.Protocol.Authentication;
+using static Xmpp.Protocol.Presence;
 using IxleLio.UI.Common;
 using System.Windows.Threading;
     
@@ -192,6 +192,10 @@ namespace WelleNo
 				if (result != AutenticationResult.Success)
 				{
 					logger.Error("Error occurred while logging into the presence service because of invalid credentials.");
+				}
+				else
+				{
+					roosterTimer.Start();
 				}
 			}
 			else

@@ -7,7 +7,7 @@ using Xmpp;
 using Xmpp.Protocol;
 using DraveRo;
 using DraveRo.Common;
-using WelleNo.WebDialerUtils.RecentContact;
+using static WelleNo.WebDialerUtils.RecentContact;
 
 namespace WelleNo
 {
@@ -284,7 +284,7 @@ namespace WelleNo
 
         internal void SIPPresenceReceived(Presence presence)
         {
-            //NOP
+            contactListPane.SIPPresenceReceived(presence);
         }
 
         internal void AcceptCall()

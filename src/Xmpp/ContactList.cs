@@ -695,6 +695,176 @@ namespace Xmpp
             
         }
 
+        #region Web Dialer Contacts
+
+        // The web dialer contacts of the signed-in SIP account, kept apart from the IM contacts
+        // above. SyncedContactList is the one collection the dialer contact list binds to;
+        // parsing, filtering and resetting change it in place. The reply of the contact list web
+        // service is <contacts><contact name="…" number="…"/>…</contacts>.
+
+        private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+
+        public delegate void ContactListReceived();
+        public delegate void ErrorOccurred();
+
+        /// <summary>
+        /// Both are raised on a worker thread; UserContacts holds the reply.
+        /// </summary>
+        public event ContactListReceived OnContactListReceived;
+        public event ErrorOccurred OnErrorOccurred;
+
+        private string contactListURL = string.Empty;
+        private string sipUser = string.Empty;
+        private string sipPassword = string.Empty;
+
+        /// <summary>
+        /// Every parsed contact; SyncedContactList shows those matching dialerFilterText.
+        /// </summary>
+        private List<Contact> allSyncedContacts = new List<Contact>();
+        private string dialerFilterText = string.Empty;
+
+        private System.Collections.ObjectModel.ObservableCollection<Contact> syncedContactList = new System.Collections.ObjectModel.ObservableCollection<Contact>();
+        public System.Collections.ObjectModel.ObservableCollection<Contact> SyncedContactList
+        {
+            get { return syncedContactList; }
+            set { syncedContactList = value; }
+        }
+
+        /// <summary>
+        /// The raw text of the last reply; also what is uploaded to the contacts sync service.
+        /// </summary>
+        public string UserContacts { get; private set; }
+
+        public void SetCredentials(string contactListUrl, string sipUser, string sipPassword)
+        {
+            contactListURL = contactListUrl;
+            UpdateCredentials(sipUser, sipPassword);
+        }
+
+        public void UpdateCredentials(string sipUser, string sipPassword)
+        {
+            this.sipUser = sipUser;
+            this.sipPassword = sipPassword;
+        }
+
+        public void GetContactList()
+        {
+            System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(contactListURL
+                + "?username=" + Uri.EscapeDataString(sipUser)
+                + "&password=" + Uri.EscapeDataString(sipPassword));
+            request.ReadWriteTimeout = 30000;
+            request.Method = "GET";
+            request.BeginGetResponse(new AsyncCallback(DoHTTPGetResponseCallback), request);
+        }
+
+        private void DoHTTPGetResponseCallback(IAsyncResult ar)
+        {
+            try
+            {
+                System.Net.HttpWebRequest req = ar.AsyncState as System.Net.HttpWebRequest;
+                using (System.Net.HttpWebResponse resp = req.EndGetResponse(ar) as System.Net.HttpWebResponse)
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(resp.GetResponseStream()))
+                {
+                    UserContacts = reader.ReadToEnd();
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.ErrorException("Exception occurred while fetching the dialer contact list. " + ex.Message, ex);
+                if (OnErrorOccurred != null) { OnErrorOccurred(); }
+                return;
+            }
+
+            if (OnContactListReceived != null) { OnContactListReceived(); }
+        }
+
+        /// <summary>
+        /// Replaces the dialer contacts with those of a reply; call on the thread that owns the
+        /// binding.
+        /// </summary>
+        public void ParseResponse(string userContacts)
+        {
+            System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
+            xmlDoc.XmlResolver = null;
+            xmlDoc.LoadXml(userContacts);
+
+            allSyncedContacts.Clear();
+            foreach (System.Xml.XmlElement element in xmlDoc.DocumentElement.GetElementsByTagName("contact"))
+            {
+                Contact contact = new Contact();
+                contact.Name = element.GetAttribute("name");
+                contact.Number = element.GetAttribute("number");
+                allSyncedContacts.Add(contact);
+            }
+            FilterContactList(dialerFilterText);
+        }
+
+        /// <summary>
+        /// Shows the dialer contacts whose name or number contains the text, ignoring case; empty
+        /// text shows them all.
+        /// </summary>
+        public void FilterContactList(string searchText)
+        {
+            dialerFilterText = searchText ?? string.Empty;
+            syncedContactList.Clear();
+            foreach (Contact contact in allSyncedContacts)
+            {
+                if (contact.Name.IndexOf(dialerFilterText, StringComparison.OrdinalIgnoreCase) != -1
+                    || contact.Number.IndexOf(dialerFilterText, StringComparison.OrdinalIgnoreCase) != -1)
+                {
+                    syncedContactList.Add(contact);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sets the SIP status of the dialer contact whose number is the login of a VSip presence's
+        /// sender; presence types other than available, away, busy and unavailable change nothing.
+        /// </summary>
+        public void UpdateContactSIPStatus(Presence presence)
+        {
+            Status status;
+            switch (presence.TypeEnum)
+            {
+                case Presence.PresenceType.Available:
+                    status = Status.Online;
+                    break;
+                case Presence.PresenceType.Away:
+                    status = Status.Away;
+                    break;
+                case Presence.PresenceType.Busy:
+                    status = Status.Busy;
+                    break;
+                case Presence.PresenceType.Unavailable:
+                    status = Status.Offline;
+                    break;
+                default:
+                    return;
+            }
+
+            foreach (Contact contact in allSyncedContacts)
+            {
+                if (contact.Number == presence.From.Login)
+                {
+                    contact.SIPStatus = status;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Empties the dialer contacts and forgets the filter and the last reply, at sign-out; the
+        /// IM contacts are left alone.
+        /// </summary>
+        public void Reset()
+        {
+            allSyncedContacts.Clear();
+            syncedContactList.Clear();
+            dialerFilterText = string.Empty;
+            UserContacts = null;
+        }
+
+        #endregion
+
     }
 
     public class Chat
