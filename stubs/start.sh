@@ -17,7 +17,8 @@ if ! listening 5222; then
     wait_port 5222
 fi
 PCTL="prosodyctl --config $STUBS/prosody/prosody.cfg.lua"
-for user in alice bob carol dave erin; do $PCTL register $user localhost secret; done
+# the program signs in to IM and SIP presence with the registered number (stubs/WebServices/accounts.json)
+for user in alice bob carol dave erin 0014155550101 0014155550102 00442075550103 0014155550106 00442075550107; do $PCTL register $user localhost secret; done
 for user in fbalice fbbob; do $PCTL register $user chat.facebook.test secret; done
 
 # the vendor's web services stand-in (stubs/WebServices) on 127.0.0.1:8088

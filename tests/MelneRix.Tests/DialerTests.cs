@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Xml.Linq;
 using DraveRo.WebDialerUtils;
-using Microsoft.Win32;
 using WelleNo;
 using WelleNo.WebDialerUtils;
 using Xmpp;
@@ -16,13 +15,11 @@ using Xunit;
 namespace MelneRix.Tests
 {
     /// <summary>
-    /// Registry values the dialer reads through CommandLine, pointing at the stand-ins on this
-    /// machine (web services on 127.0.0.1:8088, see stubs/WebServices/Dialer.cs). Set before the
-    /// first CommandLine.GetInstance() of the test process.
+    /// The dialer's test accounts and settings: CommandLine reads src/MelneRix.reg (through
+    /// ShellRegistry), which points at the stand-ins on this machine.
     /// </summary>
     public static class DialerSettings
     {
-        public const string Key = @"HKEY_CURRENT_USER\Software\Zenbenex\MelneRix";
         public const string WebServices = "http://127.0.0.1:8088";
 
         /// <summary>Frank and Grace (stubs/WebServices/accounts.json): their SIP user is their number.</summary>
@@ -30,22 +27,8 @@ namespace MelneRix.Tests
 
         static DialerSettings()
         {
-            Registry.SetValue(Key, "CallHistoryURL", WebServices + "/callhistory");
-            Registry.SetValue(Key, "CheckBalanceURL", WebServices + "/checkbalance");
-            Registry.SetValue(Key, "CountryCodeURL", WebServices + "/countrycode");
-            Registry.SetValue(Key, "ContactListURL", WebServices + "/contactlist");
-            Registry.SetValue(Key, "ContactsSyncURL", WebServices + "/contactssync");
-            Registry.SetValue(Key, "SIPServer", "127.0.0.1");
-            Registry.SetValue(Key, "SIPPort", "5060");
-            Registry.SetValue(Key, "PresenceServer", "localhost");
-            Registry.SetValue(Key, "PresenceServerPort", "5222");
-            Registry.SetValue(Key, "BuildVersion", "1.0.0.0");
-            // Ports CommandLine parses whatever the test: missing ones make it throw.
-            foreach (string port in new[] { "IMServerPort", "FBServerPort" })
-            {
-                if (Registry.GetValue(Key, port, null) == null)
-                    Registry.SetValue(Key, port, "5222");
-            }
+            // CommandLine reads the registry once per process: src/MelneRix.reg is imported first.
+            ShellRegistry.CommandLine.ToString();
             // Windows always sets it; ZenbenexSIP.Login puts it in the SIP user agent.
             if (Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE") == null)
                 Environment.SetEnvironmentVariable("PROCESSOR_ARCHITECTURE", "AMD64");
