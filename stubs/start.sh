@@ -17,7 +17,7 @@ if ! listening 5222; then
     wait_port 5222
 fi
 PCTL="prosodyctl --config $STUBS/prosody/prosody.cfg.lua"
-for user in alice bob carol dave erin; do $PCTL register $user localhost secret; done
+for user in alice bob carol dave erin frank grace heidi ivan judy kate liam mike nina oscar peggy quinn rose; do $PCTL register $user localhost secret; done
 for user in fbalice fbbob; do $PCTL register $user chat.facebook.test secret; done
 
 # the vendor's web services stand-in (stubs/WebServices) on 127.0.0.1:8088

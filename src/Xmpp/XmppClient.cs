@@ -266,6 +266,9 @@ namespace Xmpp
 
         void parser_OnVCardReceived(VCard vCard)
         {
+            // The server answers for the user's own account without naming a sender.
+            if (vCard.XID == null)
+                vCard.XID = new XmppId(acc.User, acc.Host, null);
             // The display name in the contact list is updated before subscribers run, so they see
             // the new name.
             contactList.SetName(vCard.XID, vCard.Name);
@@ -304,6 +307,7 @@ namespace Xmpp
             // A newly added contact is treated as online. Its presence runs through the normal
             // presence path before OnContactAdded fires.
             presence.Type = "available";
+            presence.TypeEnum = Presence.PresenceType.Available;
             parser_OnPresenceReceived(presence);
             if (this.OnContactAdded != null)
                 OnContactAdded(presence);
@@ -536,6 +540,15 @@ namespace Xmpp
             if (presence.From == null)
                 return;
 
+            // The server reflects the user's own presence: subscribers hear of it, but the user
+            // is not one of their own contacts.
+            if (string.Equals(presence.From.LoginEscape, acc.User, StringComparison.OrdinalIgnoreCase) && string.Equals(presence.From.Host, acc.Host, StringComparison.OrdinalIgnoreCase))
+            {
+                if (this.OnPresenceReceived != null)
+                    OnPresenceReceived(presence);
+                return;
+            }
+
             // A sender with no login part is the gateway's own address, so its Available and
             // Unavailable presence report that the gateway signed in or out. Nothing further is
             // done and the generic OnPresenceReceived is not raised.
@@ -724,11 +737,12 @@ namespace Xmpp
                         if(personal.Get(presence.From.ToString())!=null)
                         {
                             ContactImage ctc = personal.Get(presence.From.ToString());
-                            // A new card is requested only when a stored hash exists and differs.
-                            // An entry with an empty stored hash is never refreshed here.
-                            if (!string.IsNullOrEmpty(ctc.HashCode) && presence.ImageHashCode != ctc.HashCode)
+                            // A new card is requested when the announced hash differs from the
+                            // stored one (or none is stored yet), and the new hash is kept.
+                            if (presence.ImageHashCode != ctc.HashCode)
                             {
-                                connection.Write(Xmpp.Protocol.IQ.GetContactVCardPacket(acc.XID, presence.From));
+                                personal.Add(presence.From.ToString(), ctc.Image, ctc.VCard, presence.ImageHashCode);
+                                connection.Write(Xmpp.Protocol.IQ.GetContactVCardPacket(acc.XID, new XmppId(presence.From.LoginEscape, presence.From.Host, null)));
                             }
                         }
                         else
@@ -737,7 +751,7 @@ namespace Xmpp
                             // further presences from the same contact do not send duplicate
                             // requests.
                             personal.Add(presence.From.ToString(), null, null, presence.ImageHashCode);
-                            connection.Write(Xmpp.Protocol.IQ.GetContactVCardPacket(acc.XID, presence.From));
+                            connection.Write(Xmpp.Protocol.IQ.GetContactVCardPacket(acc.XID, new XmppId(presence.From.LoginEscape, presence.From.Host, null)));
                         }
                     }
                     else
@@ -745,7 +759,7 @@ namespace Xmpp
                         if (personal.Get(presence.From.ToString()) == null)
                         {
                             personal.Add(presence.From.ToString(), null, null, null);
-                            connection.Write(Xmpp.Protocol.IQ.GetContactVCardPacket(acc.XID, presence.From));
+                            connection.Write(Xmpp.Protocol.IQ.GetContactVCardPacket(acc.XID, new XmppId(presence.From.LoginEscape, presence.From.Host, null)));
                         }
                     }
                 }

@@ -14,52 +14,9 @@ namespace MelneRix.Tests
     /// The XMPP jobs through XmppClient as IMTabPage drives it, against prosody on 127.0.0.1:5222
     /// (stubs/start.sh). Each test signs in with its own accounts and a resource of its own.
     /// </summary>
-    public class XmppClientTests : IDisposable
+    [Collection("Xmpp")]
+    public class XmppClientTests : XmppTestClient
     {
-        const int Timeout = 15000;
-
-        List<XmppClient> clients = new List<XmppClient>();
-
-        /// <summary>
-        /// A client set up as IMTabPage.LoginToIM sets it up, authenticating as soon as the stream
-        /// is up (client_OnConnectionEstablished).
-        /// </summary>
-        XmppClient NewClient(string user, string password)
-        {
-            XmppClient client = new XmppClient();
-            client.Host = "localhost";
-            client.Port = 5222;
-            client.Account = new XmppAccount(user, password, "test-" + Guid.NewGuid().ToString("N"), client.Host, XmppServices.Jabber);
-            client.OnConnectionEstablished += () => client.Authenticate();
-            clients.Add(client);
-            return client;
-        }
-
-        /// <summary>
-        /// Signs in and sends the own presence, as IMTabPage does once the roster is there.
-        /// </summary>
-        XmppClient SignIn(string user, Presence.PresenceType status = Presence.PresenceType.Available, string message = "")
-        {
-            XmppClient client = NewClient(user, "secret");
-            BlockingCollection<AutenticationResult> results = new BlockingCollection<AutenticationResult>();
-            client.OnAuthenticationResponse += r => results.Add(r);
-            client.Connect();
-            AutenticationResult result;
-            Assert.True(results.TryTake(out result, Timeout), user + " got no sign-in answer");
-            Assert.Equal(AutenticationResult.Authorized, result);
-            client.SetMyPresence(status, message);
-            return client;
-        }
-
-        public void Dispose()
-        {
-            foreach (XmppClient client in clients)
-            {
-                client.Disconnect();
-                client.Cleanup();
-            }
-        }
-
         [Fact]
         public void SignIn_GetsRoster_WrongPasswordIsUnauthorized()
         {

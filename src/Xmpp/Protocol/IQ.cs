@@ -442,6 +442,8 @@ namespace Xmpp.Protocol
 						if (type.Equals("error") && "503".Equals(errorCode))
 							return ResponseType.TryLater;
 						break;
+					case "XmppSession":
+						return ResponseType.Session;
 					case "remove1":
 						return ResponseType.RemoveResponse;
 					case "reg2":

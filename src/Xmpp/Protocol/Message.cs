@@ -81,9 +81,9 @@ namespace Xmpp.Protocol
             {
                 foreach (XElement xe in xn.Elements())
                 {
-                    // Element names are compared with namespaces included, so a namespaced child
-                    // name never matches these cases.
-                    switch (xe.Name.ToString())
+                    // Element names are compared without their namespace, so the nudge's
+                    // <buzz xmlns='http://www.jivesoftware.com/spark'/> matches too.
+                    switch (xe.Name.LocalName)
                     {
                         case "body":
                             body = xe.Value;
@@ -101,7 +101,7 @@ namespace Xmpp.Protocol
                                 // wins.
                                 foreach (XElement xe2 in xe.Elements())
                                 {
-                                    switch (xe2.Name.ToString())
+                                    switch (xe2.Name.LocalName)
                                     {
                                         case "composing":
                                             messageEvents = MessageEvents.Composing;

@@ -220,7 +220,8 @@ namespace Xmpp.Protocol
                                                 foreach (XElement x in e.Elements())
                                                 {
                                                     VCard vc = new VCard(x);
-                                                    vc.XID = new XmppId(response.From);
+                                                    if (response.From != null)
+                                                        vc.XID = new XmppId(response.From);
                                                     if (OnVCardReceived != null) { OnVCardReceived(vc); }
                                                     break;
                                                 }
