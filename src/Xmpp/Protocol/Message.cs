@@ -81,9 +81,9 @@ namespace Xmpp.Protocol
             {
                 foreach (XElement xe in xn.Elements())
                 {
-                    // Element names are compared with namespaces included; a nudge's buzz
-                    // element comes with its own namespace.
-                    switch (xe.Name.ToString())
+                    // Element names are compared without their namespace, so the nudge's
+                    // <buzz xmlns='http://www.jivesoftware.com/spark'/> matches too.
+                    switch (xe.Name.LocalName)
                     {
                         case "body":
                             body = xe.Value;
@@ -91,7 +91,6 @@ namespace Xmpp.Protocol
                         // A nudge replaces any body read earlier; a body element after it
                         // overwrites the nudge text.
                         case "buzz":
-                        case "{http://www.jivesoftware.com/spark}buzz":
                             messageType = MessageTypes.Buzz;
                             body = "just sent you a nudge!";
                             break;
@@ -102,7 +101,7 @@ namespace Xmpp.Protocol
                                 // wins.
                                 foreach (XElement xe2 in xe.Elements())
                                 {
-                                    switch (xe2.Name.ToString())
+                                    switch (xe2.Name.LocalName)
                                     {
                                         case "composing":
                                             messageEvents = MessageEvents.Composing;
