@@ -83,6 +83,7 @@ namespace WelleNo.WebDialerUtils
                 Stream resStream = resp.GetResponseStream();
                 StreamReader reader = new StreamReader(resStream);
                 string result = reader.ReadToEnd();
+                resp.Close();
                 SendOrPostCallback callback = new SendOrPostCallback(DoHTTPPostExtractResponse);
 
                 // The body is read fully on the pool thread, then the result is marshalled back so
