@@ -703,6 +703,8 @@ namespace LordeNix._0
                 lblBeta.Visibility = Visibility.Visible;
                 windowsActionButtons.Visibility = Visibility.Visible;
                 rectTitle2.Visibility = Visibility.Visible;
+                // The reconnect overlay lies above the login page, so it is closed with the session.
+                reloginGrid.Visibility = Visibility.Collapsed;
 
                 loginScreen.GiveFocusToUserName();
                 #endregion
@@ -790,9 +792,10 @@ namespace LordeNix._0
         {
             try
             {
-                // Only saves when a session has configured gateway settings. The user is looked up
-                // by UserProvidedNumber, as the logout paths do.
-                if (GlobalConfiguration.GatewaySettings != null)
+                // Only saves when a session has configured gateway settings and the tray's Exit,
+                // which saves and then clears them, has not run. The user is looked up by
+                // UserProvidedNumber, as the logout paths do.
+                if (!AllowExit && GlobalConfiguration.GatewaySettings != null)
                 {
                     IMConfigurations.User _user = imConfigurations.GetUser(CommandLine.GetInstance().UserProvidedNumber);
                     if (_user != null)
@@ -1081,7 +1084,8 @@ namespace LordeNix._0
                         GlobalConfiguration.GatewaySettings.Reset();
                     }
                 }
-                // Set before shutdown starts.
+                // Set before shutdown starts, so Current_Exit does not save again over what was
+                // saved above.
                 AllowExit = true;
                 imTabControl.CleanUp();
                 try
