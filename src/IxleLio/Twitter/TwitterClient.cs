@@ -184,6 +184,8 @@ namespace IxleLio.Twitter
             catch (Exception ex)
             {
                 logger.ErrorException("Exception occurred while receiving the twitter response. " + ex.Message + " - " + ex.StackTrace, ex);
+                // A refused request still holds its connection until its response is closed.
+                if (ex is WebException && (ex as WebException).Response != null) { (ex as WebException).Response.Close(); }
                 onError(ex.Message);
             }
         }
