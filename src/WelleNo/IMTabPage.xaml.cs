@@ -1389,6 +1389,11 @@ namespace WelleNo
 
         private void client_OnGatewayLoggedIn(Xmpp.GatewayType gatewayType)
         {
+            // Marked at once on the client's thread: the contacts' presence that follows the
+            // gateway's own is read there, and would be dropped as from an unregistered gateway
+            // if it came before OnGatewayLoggedIn has run.
+            if (gatewayType != Xmpp.GatewayType.VSip)
+                gatewayServices.SetServiceStatus(gatewayType, Services.ServiceStatus.LoggedIn);
             this.Dispatcher.BeginInvoke(new Xmpp.XmppClient.GatewayLoggedIn(this.OnGatewayLoggedIn), gatewayType);
         }
 
