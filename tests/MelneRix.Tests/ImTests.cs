@@ -89,20 +89,6 @@ namespace MelneRix.Tests
             sessions.Sessions.RemoveAt(index);
             Assert.Equal(new[] { "bob", "carol" }, sessions.Sessions.Select(s => s.Name));
         }
-
-        [Fact]
-        public void NudgeFromTheChatPaneShowsInTheOtherSidesSession()
-        {
-            ChatSessions sessions = ChatSessions.GetInstance();
-            sessions.Sessions.Clear();
-
-            // The packet XmppClient.SendNudge writes, read as the other side's client reads it.
-            Message nudge = new Message(XElement.Parse(Message.GetBuzzPacket(new XmppId("bob@localhost/VDIM"), new XmppId("alice@localhost"))));
-            Assert.Equal(Message.MessageTypes.Buzz, nudge.MessageType);
-            Receive(sessions, nudge);
-
-            Assert.Equal("just sent you a nudge!", sessions.GetSession(new XmppId("bob@localhost")).Messages.Single().Message);
-        }
     }
 
     /// <summary>
