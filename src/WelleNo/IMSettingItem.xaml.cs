@@ -32,6 +32,12 @@ namespace WelleNo
         /// The status when the "connecting" animation began; the animation stops once it differs.
         /// </summary>
         private IxleLio.Common.Services.Messenger.Services.ServiceStatus statusAtConnecting;
+        /// <summary>
+        /// Seconds the animation has run: a refused login leaves the status as it was, so the
+        /// animation also stops after ConnectingTimeout seconds.
+        /// </summary>
+        private int connectingSeconds;
+        private const int ConnectingTimeout = 30;
         #endregion
 
         #region Public Properties
@@ -68,10 +74,12 @@ namespace WelleNo
 
         #region Public Methods
         /// <summary>
-        /// Shows the "connecting" animation until the gateway's status changes or Reset is called.
+        /// Shows the "connecting" animation until the gateway's status changes, ConnectingTimeout
+        /// seconds pass or Reset is called.
         /// </summary>
         public void BeginAnimation()
         {
+            connectingSeconds = 0;
             statusAtConnecting = IxleLio.Common.Services.Messenger.Services.GetInstance().GetServiceStatus(gateway);
             connecting = true;
             this.progressControl.BeginAnimating();
@@ -170,7 +178,7 @@ namespace WelleNo
         {
             IxleLio.Common.Services.Messenger.Services.ServiceStatus status = IxleLio.Common.Services.Messenger.Services.GetInstance().GetServiceStatus(gateway);
 
-            if (connecting && status != statusAtConnecting)
+            if (connecting && (status != statusAtConnecting || connectingSeconds > ConnectingTimeout))
             {
                 connecting = false;
                 this.progressControl.StopAnimating();
@@ -192,6 +200,7 @@ namespace WelleNo
 
         void statusTimer_Tick(object sender, EventArgs e)
         {
+            connectingSeconds++;
             UpdateView();
         }
 
