@@ -134,6 +134,11 @@ namespace WelleNo
         private Xmpp.XmppClient facebookClient = new Xmpp.XmppClient();
         private bool bFacebookRosterReceived;
         private DispatcherTimer fbRoosterTimer;
+        /// <summary>
+        /// The own card's photo and its type, sent again with a new nick name: the server replaces
+        /// the whole card.
+        /// </summary>
+        private string myPhotoB64, myPhotoType;
         private DispatcherTimer fbPresenceTimer;
         /// <summary>
         /// Set before a deliberate Facebook logout so that the connection error from closing the
@@ -1039,6 +1044,8 @@ namespace WelleNo
                 Xmpp.XmppId myId = new Xmpp.XmppId(client.Account.User, client.Account.Host, null);
                 if (vCard.XID == myId)
                 {
+                    myPhotoB64 = vCard.PhotoB64;
+                    myPhotoType = vCard.PhotoType;
                     if (vCard.NickName != null)
                         if (vCard.NickName.Length > 0)
                             loggedInUserInfo.NickName = vCard.NickName;
@@ -2153,6 +2160,8 @@ namespace WelleNo
                 Xmpp.VCard vCard = new Xmpp.VCard();
                 loggedInUserInfo.NickName = nickName;
                 vCard.NickName = loggedInUserInfo.NickName;
+                vCard.PhotoB64 = myPhotoB64;
+                vCard.PhotoType = myPhotoType;
                 client.SetVCard(vCard, null);
             }
             catch (Exception generalException)
@@ -2185,6 +2194,8 @@ namespace WelleNo
                 vCard.PhotoB64 = Result;
                 vCard.NickName = loggedInUserInfo.NickName;
                 vCard.PhotoType = "image/jpeg";
+                myPhotoB64 = vCard.PhotoB64;
+                myPhotoType = vCard.PhotoType;
 
                 client.SetVCard(vCard, shaResult);
             }
