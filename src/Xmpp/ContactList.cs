@@ -749,33 +749,15 @@ namespace Xmpp
 
         public void GetContactList()
         {
-            System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(contactListURL
-                + "?username=" + Uri.EscapeDataString(sipUser)
-                + "&password=" + Uri.EscapeDataString(sipPassword));
-            request.ReadWriteTimeout = 30000;
-            request.Method = "GET";
-            request.BeginGetResponse(new AsyncCallback(DoHTTPGetResponseCallback), request);
-        }
-
-        private void DoHTTPGetResponseCallback(IAsyncResult ar)
-        {
-            try
+            DraveRo.WebDialerUtils.WebDialerRequest.Get(contactListURL, sipUser, sipPassword, string.Empty, reply =>
             {
-                System.Net.HttpWebRequest req = ar.AsyncState as System.Net.HttpWebRequest;
-                using (System.Net.HttpWebResponse resp = req.EndGetResponse(ar) as System.Net.HttpWebResponse)
-                using (System.IO.StreamReader reader = new System.IO.StreamReader(resp.GetResponseStream()))
-                {
-                    UserContacts = reader.ReadToEnd();
-                }
-            }
-            catch (Exception ex)
+                UserContacts = reply;
+                if (OnContactListReceived != null) { OnContactListReceived(); }
+            }, ex =>
             {
                 logger.ErrorException("Exception occurred while fetching the dialer contact list. " + ex.Message, ex);
                 if (OnErrorOccurred != null) { OnErrorOccurred(); }
-                return;
-            }
-
-            if (OnContactListReceived != null) { OnContactListReceived(); }
+            });
         }
 
         /// <summary>

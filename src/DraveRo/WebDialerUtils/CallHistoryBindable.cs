@@ -3,8 +3,6 @@ namespace DraveRo.WebDialerUtils
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
-    using System.IO;
-    using System.Net;
     using System.Xml;
 
     /// <summary>
@@ -93,33 +91,15 @@ namespace DraveRo.WebDialerUtils
 
         public void GetCallHistory()
         {
-            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(callHistoryURL
-                + "?username=" + Uri.EscapeDataString(sipUser)
-                + "&password=" + Uri.EscapeDataString(sipPassword));
-            request.ReadWriteTimeout = 30000;
-            request.Method = "GET";
-            request.BeginGetResponse(new AsyncCallback(DoHTTPGetResponseCallback), request);
-        }
-
-        private void DoHTTPGetResponseCallback(IAsyncResult ar)
-        {
-            try
+            WebDialerRequest.Get(callHistoryURL, sipUser, sipPassword, string.Empty, reply =>
             {
-                HttpWebRequest req = ar.AsyncState as HttpWebRequest;
-                using (HttpWebResponse resp = req.EndGetResponse(ar) as HttpWebResponse)
-                using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
-                {
-                    CallHistoryText = reader.ReadToEnd();
-                }
-            }
-            catch (Exception ex)
+                CallHistoryText = reply;
+                if (OnCallHistoryReceived != null) { OnCallHistoryReceived(); }
+            }, ex =>
             {
                 logger.ErrorException("Exception occurred while fetching the call history. " + ex.Message, ex);
                 if (OnErrorOccurred != null) { OnErrorOccurred(); }
-                return;
-            }
-
-            if (OnCallHistoryReceived != null) { OnCallHistoryReceived(); }
+            });
         }
 
         /// <summary>

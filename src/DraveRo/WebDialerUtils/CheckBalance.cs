@@ -1,8 +1,6 @@
 namespace DraveRo.WebDialerUtils
 {
     using System;
-    using System.IO;
-    using System.Net;
 
     /// <summary>
     /// Asks the web service for the balance of a SIP account. The reply is "amount currency",
@@ -40,35 +38,19 @@ namespace DraveRo.WebDialerUtils
 
         public void GetUserBalance(string sipUser, string sipPassword)
         {
-            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(checkBalanceURL
-                + "?username=" + Uri.EscapeDataString(sipUser)
-                + "&password=" + Uri.EscapeDataString(sipPassword));
-            request.ReadWriteTimeout = 30000;
-            request.Method = "GET";
-            request.BeginGetResponse(new AsyncCallback(DoHTTPGetResponseCallback), request);
-        }
-
-        private void DoHTTPGetResponseCallback(IAsyncResult ar)
-        {
-            try
+            WebDialerRequest.Get(checkBalanceURL, sipUser, sipPassword, string.Empty, reply =>
             {
-                HttpWebRequest req = ar.AsyncState as HttpWebRequest;
-                using (HttpWebResponse resp = req.EndGetResponse(ar) as HttpWebResponse)
-                using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
-                {
-                    string[] balance = reader.ReadToEnd().Trim().Split(' ');
-                    Ammount = balance[0];
-                    Currency = balance.Length > 1 ? balance[1] : string.Empty;
-                }
-            }
-            catch (Exception ex)
+                string[] balance = reply.Trim().Split(' ');
+                Ammount = balance[0];
+                Currency = balance.Length > 1 ? balance[1] : string.Empty;
+                if (OnCheckBalanceResponseReceived != null) { OnCheckBalanceResponseReceived(); }
+            }, ex =>
             {
                 logger.ErrorException("Exception occurred while fetching the balance. " + ex.Message, ex);
                 Ammount = "Unavailable";
                 Currency = string.Empty;
-            }
-
-            if (OnCheckBalanceResponseReceived != null) { OnCheckBalanceResponseReceived(); }
+                if (OnCheckBalanceResponseReceived != null) { OnCheckBalanceResponseReceived(); }
+            });
         }
     }
 }

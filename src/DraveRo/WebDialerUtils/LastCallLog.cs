@@ -2,8 +2,6 @@ namespace DraveRo.WebDialerUtils
 {
     using System;
     using System.Collections.Generic;
-    using System.IO;
-    using System.Net;
     using System.Xml;
 
     /// <summary>
@@ -65,27 +63,13 @@ namespace DraveRo.WebDialerUtils
 
         public void GetLastCallLog()
         {
-            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(callHistoryURL
-                + "?username=" + Uri.EscapeDataString(sipUser)
-                + "&password=" + Uri.EscapeDataString(sipPassword)
-                + "&count=" + count);
-            request.ReadWriteTimeout = 30000;
-            request.Method = "GET";
-            request.BeginGetResponse(new AsyncCallback(DoHTTPGetResponseCallback), request);
+            WebDialerRequest.Get(callHistoryURL, sipUser, sipPassword, "&count=" + count, ParseResponse, OnRequestFailed);
         }
 
-        private void DoHTTPGetResponseCallback(IAsyncResult ar)
+        private void ParseResponse(string result)
         {
             try
             {
-                HttpWebRequest req = ar.AsyncState as HttpWebRequest;
-                string result;
-                using (HttpWebResponse resp = req.EndGetResponse(ar) as HttpWebResponse)
-                using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
-                {
-                    result = reader.ReadToEnd();
-                }
-
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(result);
@@ -102,12 +86,17 @@ namespace DraveRo.WebDialerUtils
             }
             catch (Exception ex)
             {
-                logger.ErrorException("Exception occurred while fetching the last call log. " + ex.Message, ex);
-                if (OnErrorOccurred != null) { OnErrorOccurred(); }
+                OnRequestFailed(ex);
                 return;
             }
 
             if (OnLastCallLogReceived != null) { OnLastCallLogReceived(); }
+        }
+
+        private void OnRequestFailed(Exception ex)
+        {
+            logger.ErrorException("Exception occurred while fetching the last call log. " + ex.Message, ex);
+            if (OnErrorOccurred != null) { OnErrorOccurred(); }
         }
 
         /// <summary>

@@ -1,8 +1,6 @@
 namespace WelleNo.WebDialerUtils
 {
     using System;
-    using System.IO;
-    using System.Net;
 
     /// <summary>
     /// Asks the web service for the country calling code of a number, e.g. "01" for US/Canada.
@@ -28,34 +26,10 @@ namespace WelleNo.WebDialerUtils
 
         public void GetCountryCode(string url, string sipUser, string sipPassword, string number)
         {
-            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url
-                + "?username=" + Uri.EscapeDataString(sipUser)
-                + "&password=" + Uri.EscapeDataString(sipPassword)
-                + "&number=" + Uri.EscapeDataString(number));
-            request.ReadWriteTimeout = 30000;
-            request.Method = "GET";
-            request.BeginGetResponse(new AsyncCallback(DoHTTPGetResponseCallback), request);
-        }
-
-        private void DoHTTPGetResponseCallback(IAsyncResult ar)
-        {
-            string code;
-            try
+            DraveRo.WebDialerUtils.WebDialerRequest.Get(url, sipUser, sipPassword, "&number=" + Uri.EscapeDataString(number), reply =>
             {
-                HttpWebRequest req = ar.AsyncState as HttpWebRequest;
-                using (HttpWebResponse resp = req.EndGetResponse(ar) as HttpWebResponse)
-                using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
-                {
-                    code = reader.ReadToEnd().Trim();
-                }
-            }
-            catch (Exception ex)
-            {
-                logger.ErrorException("Exception occurred while fetching the country code. " + ex.Message, ex);
-                return;
-            }
-
-            if (OnCountryCodeReceived != null) { OnCountryCodeReceived(code); }
+                if (OnCountryCodeReceived != null) { OnCountryCodeReceived(reply.Trim()); }
+            }, ex => logger.ErrorException("Exception occurred while fetching the country code. " + ex.Message, ex));
         }
     }
 }

@@ -1,0 +1,47 @@
+namespace DraveRo.WebDialerUtils
+{
+    using System;
+    using System.IO;
+    using System.Net;
+
+    /// <summary>
+    /// The web dialer's account requests (balance, call history, last call, country code, dialer
+    /// contacts): an asynchronous GET of url?username=…&amp;password=… plus any further query text,
+    /// handing on the reply text, or the failure, on a worker thread.
+    /// </summary>
+    internal static class WebDialerRequest
+    {
+        public static void Get(string url, string sipUser, string sipPassword, string query, Action<string> onReply, Action<Exception> onError)
+        {
+            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url
+                + "?username=" + Uri.EscapeDataString(sipUser)
+                + "&password=" + Uri.EscapeDataString(sipPassword)
+                + query);
+            request.ReadWriteTimeout = 30000;
+            request.Method = "GET";
+            request.BeginGetResponse(ar =>
+            {
+                string reply;
+                try
+                {
+                    using (HttpWebResponse resp = request.EndGetResponse(ar) as HttpWebResponse)
+                    using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
+                    {
+                        reply = reader.ReadToEnd();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A refusal (e.g. 401) carries a response; closing it gives the connection back.
+                    if (ex is WebException && ((WebException)ex).Response != null)
+                    {
+                        ((WebException)ex).Response.Close();
+                    }
+                    onError(ex);
+                    return;
+                }
+                onReply(reply);
+            }, null);
+        }
+    }
+}
