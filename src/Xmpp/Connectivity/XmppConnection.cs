@@ -117,15 +117,7 @@ namespace Xmpp.Connectivity
         /// </summary>
         public void Disconnect()
         {
-            TcpClient client;
-            lock (syncRoot)
-            {
-                client = tcpClient;
-                tcpClient = null;
-                networkStream = null;
-            }
-            Connected = false;
-            Close(client);
+            Drop();
             parser.Stop();
         }
 
@@ -322,6 +314,22 @@ namespace Xmpp.Connectivity
             }
         }
 
+        /// <summary>
+        /// Forgets the socket, marks the connection closed and closes the socket.
+        /// </summary>
+        private void Drop()
+        {
+            TcpClient client;
+            lock (syncRoot)
+            {
+                client = tcpClient;
+                tcpClient = null;
+                networkStream = null;
+            }
+            Connected = false;
+            Close(client);
+        }
+
         private bool IsCurrent(NetworkStream stream)
         {
             lock (syncRoot)
@@ -335,15 +343,7 @@ namespace Xmpp.Connectivity
         /// </summary>
         private void Fail(Exception ex)
         {
-            TcpClient client;
-            lock (syncRoot)
-            {
-                client = tcpClient;
-                tcpClient = null;
-                networkStream = null;
-            }
-            Connected = false;
-            Close(client);
+            Drop();
             if (OnConnectionError != null)
                 OnConnectionError(ex, EventArgs.Empty);
         }
