@@ -1,9 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.IO;
-using System.Net;
-using System.Text;
-using IxleLio.Twitter;
 using NLog;
 
 namespace DraveRo.WebDialerUtils
@@ -88,68 +84,24 @@ namespace DraveRo.WebDialerUtils
         {
             try
             {
-                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(smsHistoryUrl);
-                request.ReadWriteTimeout = 30000;
-                request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
-                request.BeginGetRequestStream(
-                                    DoHTTPPostRequestReady,
-                                    new HttpWebRequestData<string>()
-                                    {
-                                        Request = request,
-                                        Data = "username=" + Uri.EscapeDataString(userName) + "&password=" + Uri.EscapeDataString(password)
-                                    });
+                WebDialerRequest.Post(smsHistoryUrl,
+                    "username=" + Uri.EscapeDataString(userName) + "&password=" + Uri.EscapeDataString(password),
+                    reply =>
+                    {
+                        SMSHistoryText = reply;
+                        if (OnSMSHistoryReceived != null) { OnSMSHistoryReceived(); }
+                    },
+                    ex =>
+                    {
+                        logger.ErrorException("Exception occurred while reading the SMS history. " + ex.Message + " - " + ex.StackTrace, ex);
+                        if (OnErrorOccurred != null) { OnErrorOccurred(); }
+                    });
             }
             catch (Exception ex)
             {
                 logger.ErrorException("Exception occurred while requesting the SMS history. " + ex.Message + " - " + ex.StackTrace, ex);
                 if (OnErrorOccurred != null) { OnErrorOccurred(); }
             }
-        }
-
-        private void DoHTTPPostRequestReady(IAsyncResult asyncResult)
-        {
-            try
-            {
-                HttpWebRequestData<string> requestData = asyncResult.AsyncState as HttpWebRequestData<string>;
-                HttpWebRequest req = requestData.Request;
-                Stream postStream = req.EndGetRequestStream(asyncResult);
-                Byte[] byteArray = Encoding.GetEncoding("ISO-8859-1").GetBytes(requestData.Data);
-                postStream.Write(byteArray, 0, byteArray.Length);
-                postStream.Close();
-
-                req.BeginGetResponse(new AsyncCallback(DoHTTPPostResponseCallback), req);
-            }
-            catch (Exception ex)
-            {
-                logger.ErrorException("Exception occurred while sending the SMS history request. " + ex.Message + " - " + ex.StackTrace, ex);
-                if (OnErrorOccurred != null) { OnErrorOccurred(); }
-            }
-        }
-
-        private void DoHTTPPostResponseCallback(IAsyncResult ar)
-        {
-            try
-            {
-                HttpWebRequest req = ar.AsyncState as HttpWebRequest;
-                using (HttpWebResponse resp = req.EndGetResponse(ar) as HttpWebResponse)
-                using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
-                {
-                    SMSHistoryText = reader.ReadToEnd();
-                }
-            }
-            catch (Exception ex)
-            {
-                // A refusal (e.g. 401) carries a response; closing it gives the connection back.
-                if (ex is WebException && ((WebException)ex).Response != null)
-                {
-                    ((WebException)ex).Response.Close();
-                }
-                logger.ErrorException("Exception occurred while reading the SMS history. " + ex.Message + " - " + ex.StackTrace, ex);
-                if (OnErrorOccurred != null) { OnErrorOccurred(); }
-                return;
-            }
-            if (OnSMSHistoryReceived != null) { OnSMSHistoryReceived(); }
         }
 
         /// <summary>
