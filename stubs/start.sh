@@ -17,8 +17,13 @@ if ! listening 5222; then
     wait_port 5222
 fi
 PCTL="prosodyctl --config $STUBS/prosody/prosody.cfg.lua"
-# the program signs in to IM and SIP presence with the registered number (stubs/WebServices/accounts.json)
-for user in alice bob carol dave erin frank grace heidi ivan judy kate liam mike nina oscar peggy quinn rose 0014155550101 0014155550102 00442075550103 0014155550106 00442075550107; do $PCTL register $user localhost secret; done
+for user in alice bob carol dave erin frank grace heidi ivan judy kate liam mike nina oscar peggy quinn rose; do $PCTL register $user localhost secret; done
+# the program signs in to IM and to the SIP presence server with the registered number
+# (stubs/WebServices/accounts.json), its leading zeros trimmed as the login screen trims them
+for user in 14155550101 14155550102 442075550103 14155550106 442075550107; do
+    $PCTL register $user localhost secret
+    $PCTL register $user presence.test secret
+done
 for user in fbalice fbbob; do $PCTL register $user chat.facebook.test secret; done
 
 # the vendor's web services stand-in (stubs/WebServices) on 127.0.0.1:8088

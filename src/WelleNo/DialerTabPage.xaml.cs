@@ -284,7 +284,7 @@ namespace WelleNo
 
         internal void SIPPresenceReceived(Presence presence)
         {
-            contactListPane.SIPPresenceReceived(presence);
+            //NOP
         }
 
         internal void AcceptCall()

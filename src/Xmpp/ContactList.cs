@@ -801,7 +801,8 @@ namespace Xmpp
 
         /// <summary>
         /// Sets the SIP status of the dialer contact whose number is the login of a VSip presence's
-        /// sender; presence types other than available, away, busy and unavailable change nothing.
+        /// sender, both with their leading zeros trimmed, as the login screen trims the SIP user;
+        /// presence types other than available, away, busy and unavailable change nothing.
         /// </summary>
         public void UpdateContactSIPStatus(Presence presence)
         {
@@ -826,7 +827,7 @@ namespace Xmpp
 
             foreach (Contact contact in allSyncedContacts)
             {
-                if (contact.Number == presence.From.Login)
+                if (contact.Number.TrimStart('0') == presence.From.Login.TrimStart('0'))
                 {
                     contact.SIPStatus = status;
                 }

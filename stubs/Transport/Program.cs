@@ -1,10 +1,12 @@
 // Stand-in for the gateway transports MelneRix's XMPP client talks to: MSN, Yahoo, GTalk, Skype, AIM,
 // ICQ, Facebook, Twitter and VSIP (the foreign networks are gone). One XMPP external component
-// (XEP-0114) per transport domain ("msn.localhost", ...), connected to prosody on 127.0.0.1:5347.
+// (XEP-0114) per transport domain ("msn.localhost", ..., and "vsip.presence.test" on the SIP presence
+// server), connected to prosody on 127.0.0.1:5347.
 // Each transport keeps its registrations in memory (local bare JID -> user name, password), answers
 // jabber:iq:register get/set/remove (ids as the client sends them), subscribes to a registered user,
 // sends its own presence while the user is online, and stands in for the foreign network by listing
-// the other local users registered on the same transport as contacts "<user name>@<transport>",
+// the other local users registered on the same transport as contacts "<user name>@<transport>" (an "@" in
+// the user name, as in an MSN id, escaped as "%", as the client escapes it),
 // relaying their presence and messages. Started by stubs/start.sh; writes a ready file (argument 1)
 // once every transport has connected.
 using System;
@@ -22,15 +24,16 @@ static class Program
 {
     const string Server = "localhost";
     static readonly string[] Prefixes = { "msn", "yahoo", "gtalk", "skype", "aim", "icq", "facebook", "twitter", "vsip" };
+    static readonly string[] Domains = Prefixes.Select(p => p + "." + Server).Append("vsip.presence.test").ToArray();
     static int connected;
 
     static void Main(string[] args)
     {
         string readyFile = args.Length > 0 ? args[0] : "/tmp/melnerix-prosody/transport.ready";
-        var threads = Prefixes.Select(p => new Thread(() => new Gateway(p + "." + Server).Run(() =>
+        var threads = Domains.Select(d => new Thread(() => new Gateway(d).Run(() =>
         {
-            if (Interlocked.Increment(ref connected) == Prefixes.Length)
-                File.WriteAllText(readyFile, string.Join("\n", Prefixes) + "\n");
+            if (Interlocked.Increment(ref connected) == Domains.Length)
+                File.WriteAllText(readyFile, string.Join("\n", Domains) + "\n");
         }))).ToList();
         threads.ForEach(t => t.Start());
         threads.ForEach(t => t.Join());
@@ -277,7 +280,7 @@ class Gateway
     #endregion
 
     #region Helpers
-    string Jid(Account acc) { return acc.User + "@" + domain; }
+    string Jid(Account acc) { return acc.User.Replace("@", "%") + "@" + domain; }
 
     IEnumerable<Account> Others(Account acc) { return accounts.Values.Where(a => a != acc).ToList(); }
 

@@ -1,6 +1,9 @@
 /*
  * Stand-in for the native pjsip wrapper pjsipDll.dll, a SIP stack with audio device, as imported by
- * DraveRo.WebDialerUtils.ZenbenexSIP (src/DraveRo/WebDialerUtils/ZenbenexSIP.cs).
+ * DraveRo.WebDialerUtils.ZenbenexSIP (src/DraveRo/WebDialerUtils/ZenbenexSIP.cs), and for the vendor's
+ * SIP server behind it, whose accounts and call log are the web-services stand-in's (stubs/WebServices),
+ * reached on the registrar's host (the program's SIPServer setting) at port 8088, where stubs/start.sh
+ * starts it.
  *
  * Built as libpjsipDll.so beside the test assembly, where Mono finds it for DllImport("pjsipDll.dll").
  * Strings arrive as ANSI char*, the C# bool as a 4-byte int, callbacks as plain function pointers.
@@ -8,24 +11,34 @@
  * It keeps the stack's state (initialised, started, accounts, calls, sound devices) and reports
  * through the registered callbacks the way pjsua does: from its own worker thread, never on the
  * caller's stack, in the order the events happened.
- *   - dll_registerAccount: registration state 200 for an account with a user name and a password,
- *     403 otherwise.
+ *   - dll_registerAccount: registration state 200 for an account of the web services with that user
+ *     name and password (its balance can be asked), 403 otherwise.
  *   - dll_makeCall on a registered account: returns the call id, then reports 4 (connecting) and
  *     5 (connected).
- *   - dll_releaseCall: reports 6 (disconnected). dll_answerCall(id, 200) on an incoming call reports
+ *   - dll_releaseCall: reports 6 (disconnected); a connected call that was placed is first recorded
+ *     in the web services' call log (/callrecord: user, number called, duration), which charges it, as
+ *     the SIP server would. dll_answerCall(id, 200) on an incoming call reports
  *     5, a final failure code or dll_ignoreCall reports 6.
  *   - dll_dialDtmf accepts the DTMF digits on a connected call.
  *   - stub_incoming_call (the stand-in's test hook, not in the real library) makes a call arrive
  *     on a registered account from the given SIP URI and raises the incoming-call callback.
  */
+#define _GNU_SOURCE
+#include <ctype.h>
+#include <netdb.h>
 #include <pthread.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/socket.h>
+#include <time.h>
+#include <unistd.h>
 
 #define EXPORT __attribute__((visibility("default")))
 
 #define MAX_ACCOUNTS 8
 #define MAX_CALLS 32
+#define WEBSERVICES_PORT "8088"
 
 /* pjsip invite session states, as ZenbenexSIP.CallStates names them */
 #define STATE_INCOMING 2
@@ -45,6 +58,8 @@ typedef struct {
     char *uri;
     char *reguri;
     char *username;
+    char *password;
+    char *host;         /* the registrar's host, where the web services are */
 } account_t;
 
 typedef struct {
@@ -52,10 +67,12 @@ typedef struct {
     unsigned seq;       /* tells this call from an earlier one on the same id */
     int account;
     int state;
+    int outgoing;
+    time_t connected;   /* when it was connected (monotonic seconds) */
     char *remote;
 } call_t;
 
-enum { EV_REG, EV_CALLSTATE, EV_INCOMING };
+enum { EV_REG, EV_CALLSTATE, EV_INCOMING, EV_RECORD };
 
 typedef struct event {
     int kind;
@@ -63,6 +80,7 @@ typedef struct event {
     int value;
     unsigned seq;       /* call events: the call they belong to */
     char *text;
+    char *host;         /* EV_RECORD: where the web services are; text is the form to post */
     struct event *next;
 } event_t;
 
@@ -87,6 +105,70 @@ static char *dup_str(const char *s)
     return strdup(s ? s : "");
 }
 
+static time_t now(void)
+{
+    struct timespec ts;
+    clock_gettime(CLOCK_MONOTONIC, &ts);
+    return ts.tv_sec;
+}
+
+/* s escaped for a URL's query or a form, in a new string. */
+static char *url_escaped(const char *s)
+{
+    s = s ? s : "";
+    char *escaped = malloc(3 * strlen(s) + 1), *out = escaped;
+    *out = '\0';
+    for (; *s; s++)
+        out += sprintf(out, isalnum((unsigned char)*s) ? "%c" : "%%%02X", (unsigned char)*s);
+    return escaped;
+}
+
+/* Sends one HTTP/1.0 request to the web services on host and gives the answer's status code, or 0
+   when they can't be reached. A form is posted; without one the request is a GET. */
+static int http_request(const char *host, const char *path, const char *form)
+{
+    struct addrinfo hints = { 0 }, *addr;
+    hints.ai_socktype = SOCK_STREAM;
+    if (getaddrinfo(host, WEBSERVICES_PORT, &hints, &addr) != 0)
+        return 0;
+    int fd = socket(addr->ai_family, addr->ai_socktype, addr->ai_protocol);
+    int status = 0;
+    if (fd >= 0 && connect(fd, addr->ai_addr, addr->ai_addrlen) == 0) {
+        char *request;
+        int length = form
+            ? asprintf(&request, "POST %s HTTP/1.0\r\nHost: %s\r\nContent-Type: application/x-www-form-urlencoded\r\n"
+                       "Content-Length: %zu\r\n\r\n%s", path, host, strlen(form), form)
+            : asprintf(&request, "GET %s HTTP/1.0\r\nHost: %s\r\n\r\n", path, host);
+        char answer[256] = "";
+        if (length > 0 && send(fd, request, length, MSG_NOSIGNAL) == length) {
+            /* the status line, then the rest until the server closes */
+            ssize_t n = recv(fd, answer, sizeof answer - 1, 0);
+            answer[n > 0 ? n : 0] = '\0';
+            char rest[256];
+            while (n > 0)
+                n = recv(fd, rest, sizeof rest, 0);
+            sscanf(answer, "HTTP/%*s %d", &status);
+        }
+        if (length > 0)
+            free(request);
+    }
+    if (fd >= 0)
+        close(fd);
+    freeaddrinfo(addr);
+    return status;
+}
+
+/* The host of a SIP URI: "sip:127.0.0.1:5060" -> "127.0.0.1". */
+static char *uri_host(const char *uri)
+{
+    const char *s = uri ? uri : "";
+    if (strncmp(s, "sip:", 4) == 0)
+        s += 4;
+    if (strchr(s, '@'))
+        s = strchr(s, '@') + 1;
+    return strndup(s, strcspn(s, ":;>"));
+}
+
 /* Delivers the queued events one by one, with the lock released while managed code runs, and ends
    when none is left (Mono waits at exit for a thread it attached to call back into managed code). */
 static void *worker(void *arg)
@@ -100,7 +182,7 @@ static void *worker(void *arg)
             tail = NULL;
 
         int deliver = 1;
-        if (ev->kind != EV_REG && ev->value != STATE_DISCONNECTED) {
+        if ((ev->kind == EV_CALLSTATE || ev->kind == EV_INCOMING) && ev->value != STATE_DISCONNECTED) {
             /* a call released before this report came up is past it; its disconnection, queued
                when it was freed, is still reported */
             call_t *c = &calls[ev->id];
@@ -111,7 +193,9 @@ static void *worker(void *arg)
         fptr_callincoming icb = incoming_cb;
         pthread_mutex_unlock(&lock);
 
-        if (deliver) {
+        if (ev->kind == EV_RECORD)
+            http_request(ev->host, "/callrecord", ev->text);
+        else if (deliver) {
             if (ev->kind == EV_REG && rcb)
                 rcb(ev->id, ev->value);
             else if (ev->kind == EV_CALLSTATE && ccb)
@@ -120,6 +204,7 @@ static void *worker(void *arg)
                 icb(ev->id, ev->text);
         }
         free(ev->text);
+        free(ev->host);
         free(ev);
         pthread_mutex_lock(&lock);
     }
@@ -129,7 +214,7 @@ static void *worker(void *arg)
 }
 
 /* Called with the lock held. */
-static void post(int kind, int id, int value, unsigned seq, const char *text)
+static event_t *post(int kind, int id, int value, unsigned seq, const char *text)
 {
     event_t *ev = calloc(1, sizeof *ev);
     ev->kind = kind;
@@ -151,6 +236,7 @@ static void post(int kind, int id, int value, unsigned seq, const char *text)
             worker_running = 1;
         pthread_attr_destroy(&attr);
     }
+    return ev;
 }
 
 /* Called with the lock held: moves a call to a state and queues the report. */
@@ -260,6 +346,7 @@ EXPORT int dll_shutdown(void)
         event_t *ev = head;
         head = ev->next;
         free(ev->text);
+        free(ev->host);
         free(ev);
     }
     tail = NULL;
@@ -267,6 +354,8 @@ EXPORT int dll_shutdown(void)
         free(accounts[i].uri);
         free(accounts[i].reguri);
         free(accounts[i].username);
+        free(accounts[i].password);
+        free(accounts[i].host);
     }
     memset(accounts, 0, sizeof accounts);
     for (int i = 0; i < MAX_CALLS; i++)
@@ -285,6 +374,13 @@ EXPORT int dll_registerAccount(const char *uri, const char *reguri, const char *
 {
     (void)name;
     (void)proxy;
+    /* the SIP server's check of the account, asked of the web services before the lock is taken */
+    char *host = uri_host(reguri), *user = url_escaped(username), *pass = url_escaped(password), *path = NULL;
+    int accepted = asprintf(&path, "/checkbalance?username=%s&password=%s", user, pass) > 0
+        && http_request(host, path, NULL) == 200;
+    free(path);
+    free(user);
+    free(pass);
     pthread_mutex_lock(&lock);
     int id = -1;
     if (started) {
@@ -301,11 +397,15 @@ EXPORT int dll_registerAccount(const char *uri, const char *reguri, const char *
         a->uri = dup_str(uri);
         a->reguri = dup_str(reguri);
         a->username = dup_str(username);
+        a->password = dup_str(password);
+        a->host = host;
+        host = NULL;
         a->isdefault = isdefault != 0;
-        a->registered = username && *username && password && *password;
+        a->registered = accepted;
         post(EV_REG, id, a->registered ? 200 : 403, 0, NULL);
     }
     pthread_mutex_unlock(&lock);
+    free(host);
     return id;
 }
 
@@ -321,6 +421,8 @@ EXPORT int dll_makeCall(int accountId, const char *uri)
     if (id >= 0) {
         post(EV_CALLSTATE, id, STATE_CONNECTING, calls[id].seq, NULL);
         /* the far end answers */
+        calls[id].outgoing = 1;
+        calls[id].connected = now();
         calls[id].state = STATE_CONFIRMED;
         post(EV_CALLSTATE, id, STATE_CONFIRMED, calls[id].seq, NULL);
     }
@@ -333,6 +435,24 @@ EXPORT int dll_releaseCall(int callId)
     pthread_mutex_lock(&lock);
     int status = -1;
     if (live_call(callId)) {
+        call_t *c = &calls[callId];
+        if (c->outgoing && c->state == STATE_CONFIRMED) {
+            /* the SIP server's call log: the number called is the user part of the remote URI */
+            account_t *a = &accounts[c->account];
+            char *number = strndup(c->remote + 4, strcspn(c->remote + 4, "@"));
+            char *user = url_escaped(a->username), *pass = url_escaped(a->password), *called = url_escaped(number);
+            long seconds = (long)(now() - c->connected);
+            char *form;
+            if (asprintf(&form, "username=%s&password=%s&number=%s&duration=%02ld:%02ld:%02ld", user, pass, called,
+                         seconds / 3600, seconds / 60 % 60, seconds % 60) > 0) {
+                post(EV_RECORD, callId, 0, 0, form)->host = dup_str(a->host);
+                free(form);
+            }
+            free(number);
+            free(user);
+            free(pass);
+            free(called);
+        }
         set_call_state(callId, STATE_DISCONNECTED);
         status = 0;
     }

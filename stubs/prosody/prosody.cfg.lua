@@ -33,6 +33,10 @@ VirtualHost "localhost"
 -- Facebook chat stand-in: the code tells Facebook JIDs by the "chat.facebook" prefix.
 VirtualHost "chat.facebook.test"
 
+-- The dialer's SIP presence server (PresenceServer): its own host, as the presence client signs in as the
+-- same user and resource as IM. Reached by name, like the Facebook chat stand-in.
+VirtualHost "presence.test"
+
 -- Gateway transports (stand-in component in stubs/, XEP-0114).
 Component "msn.localhost" component_secret = "transport"
 Component "yahoo.localhost" component_secret = "transport"
@@ -43,3 +47,4 @@ Component "icq.localhost" component_secret = "transport"
 Component "facebook.localhost" component_secret = "transport"
 Component "twitter.localhost" component_secret = "transport"
 Component "vsip.localhost" component_secret = "transport"
+Component "vsip.presence.test" component_secret = "transport"

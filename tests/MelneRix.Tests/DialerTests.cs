@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Linq;
-using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading;
-using System.Xml.Linq;
 using DraveRo.WebDialerUtils;
 using WelleNo;
 using WelleNo.WebDialerUtils;
@@ -15,40 +14,27 @@ using Xunit;
 namespace MelneRix.Tests
 {
     /// <summary>
-    /// The dialer's test accounts and settings: CommandLine reads src/MelneRix.reg (through
-    /// ShellRegistry), which points at the stand-ins on this machine.
+    /// The dialer's jobs against the pjsip stand-in, the web-services stand-in and the presence
+    /// server; CommandLine reads src/MelneRix.reg (through ShellRegistry), which points at them.
+    /// The dialer contacts share the process-wide ContactList with the XMPP tests.
     /// </summary>
-    public static class DialerSettings
+    [Collection("Xmpp")]
+    public class DialerTests : XmppTestClient
     {
-        public const string WebServices = "http://127.0.0.1:8088";
+        /// <summary>
+        /// Frank, Grace and Alice (stubs/WebServices/accounts.json): their SIP user is their registered
+        /// number with its leading zeros trimmed, as the login screen makes it.
+        /// </summary>
+        private const string Frank = "14155550106", Grace = "442075550107", Alice = "14155550101", Password = "secret";
 
-        /// <summary>Frank and Grace (stubs/WebServices/accounts.json): their SIP user is their number.</summary>
-        public const string Frank = "0014155550106", Grace = "00442075550107", Password = "secret";
+        private readonly CommandLine commandLine = ShellRegistry.CommandLine;
 
-        static DialerSettings()
+        static DialerTests()
         {
-            // CommandLine reads the registry once per process: src/MelneRix.reg is imported first.
-            ShellRegistry.CommandLine.ToString();
             // Windows always sets it; ZenbenexSIP.Login puts it in the SIP user agent.
             if (Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE") == null)
                 Environment.SetEnvironmentVariable("PROCESSOR_ARCHITECTURE", "AMD64");
         }
-
-        public static CommandLine CommandLine
-        {
-            get { return CommandLine.GetInstance(); }
-        }
-
-        /// <summary>Waits for an event raised on a worker thread.</summary>
-        public static void Wait(ManualResetEventSlim raised)
-        {
-            Assert.True(raised.Wait(TimeSpan.FromSeconds(20)), "the event was not raised");
-        }
-    }
-
-    public class DialerTests
-    {
-        private readonly CommandLine commandLine = DialerSettings.CommandLine;
 
         /// <summary>The pjsip stand-in's test hook (stubs/pjsip/pjsipDll.c): a call arrives from a SIP URI.</summary>
         [DllImport("pjsipDll.dll")]
@@ -66,11 +52,11 @@ namespace MelneRix.Tests
             return sipEvent;
         }
 
-        /// <summary>Signs Frank in to the SIP server as the dial pad does, and gives the account id.</summary>
-        private ZenbenexSIP SignIn(out int accountId)
+        /// <summary>Signs Frank in to the SIP server as the dial pad does, and gives the registration's "id state".</summary>
+        private ZenbenexSIP SIPSignIn(string password, out string registration)
         {
-            commandLine.SIPUser = DialerSettings.Frank;
-            commandLine.SIPPassword = DialerSettings.Password;
+            commandLine.SIPUser = Frank;
+            commandLine.SIPPassword = password;
             var sip = new ZenbenexSIP();
             sip.OnSIPRegisteration += (id, status) => sipEvents.Add("registration " + id + " " + status);
             sip.OnCallConnecting += (id, state) => sipEvents.Add("connecting " + id);
@@ -78,53 +64,62 @@ namespace MelneRix.Tests
             sip.OnCallDisconnected += (id, state) => sipEvents.Add("disconnected " + id);
             sip.OnCallIncoming += (id, number) => sipEvents.Add("incoming " + id + " " + number);
             sip.Login();
-            string[] registration = NextSIPEvent().Split(' ');
-            Assert.Equal("registration", registration[0]);
-            Assert.Equal("200", registration[2]);
-            accountId = int.Parse(registration[1]);
+            string[] reported = NextSIPEvent().Split(new[] { ' ' }, 2);
+            Assert.Equal("registration", reported[0]);
+            registration = reported[1];
             return sip;
         }
 
-        [Fact]
-        public void SIPSignIn_ReportsRegistration200()
+        /// <summary>Signs Frank in and gives the account id of the registration, which must be 200.</summary>
+        private ZenbenexSIP SIPSignIn(out int accountId)
         {
-            int accountId;
-            SignIn(out accountId);
-            Assert.True(accountId >= 0);
+            string registration;
+            ZenbenexSIP sip = SIPSignIn(Password, out registration);
+            Assert.EndsWith(" 200", registration);
+            accountId = int.Parse(registration.Split(' ')[0]);
+            return sip;
         }
 
-        [Fact]
-        public void MakeCall_ReportsConnectingThenConnected()
+        /// <summary>Dials as the dial pad does and waits until the call is connected; gives its id.</summary>
+        private string Dial(ZenbenexSIP sip, string number)
         {
-            int accountId;
-            ZenbenexSIP sip = SignIn(out accountId);
-
-            sip.MakeCall("0014155550101");
-
+            sip.MakeCall(number);
             string connecting = NextSIPEvent();
             Assert.StartsWith("connecting ", connecting);
-            Assert.Equal("connected " + connecting.Split(' ')[1], NextSIPEvent());
+            string id = connecting.Split(' ')[1];
+            Assert.Equal("connected " + id, NextSIPEvent());
+            return id;
         }
 
         [Fact]
-        public void DropCall_ReportsDisconnected()
+        public void SIPSignIn_ReportsRegistration200_WrongPasswordRefused()
         {
             int accountId;
-            ZenbenexSIP sip = SignIn(out accountId);
-            sip.MakeCall("0014155550101");
-            NextSIPEvent();
-            string connected = NextSIPEvent();
+            SIPSignIn(out accountId);
+            Assert.True(accountId >= 0);
+
+            string registration;
+            SIPSignIn("wrong", out registration);
+            Assert.EndsWith(" 403", registration);
+        }
+
+        [Fact]
+        public void MakeCallThenDropCall_ReportsConnectingConnectedDisconnected()
+        {
+            int accountId;
+            ZenbenexSIP sip = SIPSignIn(out accountId);
+            string id = Dial(sip, "0014155550101");
 
             sip.DropCall();
 
-            Assert.Equal("disconnected " + connected.Split(' ')[1], NextSIPEvent());
+            Assert.Equal("disconnected " + id, NextSIPEvent());
         }
 
         [Fact]
         public void IncomingCall_IsReportedAndAnswered()
         {
             int accountId;
-            ZenbenexSIP sip = SignIn(out accountId);
+            ZenbenexSIP sip = SIPSignIn(out accountId);
 
             int callId = stub_incoming_call(accountId, "sip:0014155550101@127.0.0.1");
 
@@ -137,16 +132,22 @@ namespace MelneRix.Tests
 
         #region Web dialer services
 
+        /// <summary>Asks the balance as the dial pad does.</summary>
+        private CheckBalance Balance(string user, string password)
+        {
+            var received = new ManualResetEvent(false);
+            var checkBalance = new CheckBalance(commandLine.CheckBalanceURL);
+            checkBalance.OnCheckBalanceResponseReceived += () => received.Set();
+            checkBalance.GetUserBalance(user, password);
+            ShellRegistry.WaitFor(received);
+            return checkBalance;
+        }
+
         [Fact]
         public void CheckBalance_ReadsAmountAndCurrency()
         {
-            var received = new ManualResetEventSlim();
-            var checkBalance = new CheckBalance(commandLine.CheckBalanceURL);
-            checkBalance.OnCheckBalanceResponseReceived += () => received.Set();
+            CheckBalance checkBalance = Balance(Grace, Password);
 
-            checkBalance.GetUserBalance(DialerSettings.Grace, DialerSettings.Password);
-
-            DialerSettings.Wait(received);
             Assert.Equal("3.00", checkBalance.Ammount);
             Assert.Equal("USD", checkBalance.Currency);
         }
@@ -154,13 +155,8 @@ namespace MelneRix.Tests
         [Fact]
         public void CheckBalance_WrongPassword_ReportsUnavailable()
         {
-            var received = new ManualResetEventSlim();
-            var checkBalance = new CheckBalance(commandLine.CheckBalanceURL);
-            checkBalance.OnCheckBalanceResponseReceived += () => received.Set();
+            CheckBalance checkBalance = Balance(Grace, "wrong");
 
-            checkBalance.GetUserBalance(DialerSettings.Grace, "wrong");
-
-            DialerSettings.Wait(received);
             Assert.Equal("Unavailable", checkBalance.Ammount);
             Assert.Equal(string.Empty, checkBalance.Currency);
         }
@@ -168,39 +164,43 @@ namespace MelneRix.Tests
         [Fact]
         public void LastCallLog_AfterACall_GivesTheServersRecord()
         {
-            // The vendor's SIP server logs the finished call; here the test does it in its place.
-            using (var sipServer = new WebClient())
-            {
-                sipServer.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                sipServer.UploadString(DialerSettings.WebServices + "/callrecord",
-                    "username=" + DialerSettings.Frank + "&password=secret&number=0014155550101&duration=00:02:17");
-            }
-            var received = new ManualResetEventSlim();
+            decimal before = decimal.Parse(Balance(Frank, Password).Ammount, CultureInfo.InvariantCulture);
+            // As the dial pad: a call to Alice, hung up a moment after it connected; the SIP server
+            // records and charges it.
+            int accountId;
+            ZenbenexSIP sip = SIPSignIn(out accountId);
+            string id = Dial(sip, "0014155550101");
+            Thread.Sleep(1500);
+            sip.DropCall();
+            Assert.Equal("disconnected " + id, NextSIPEvent());
+            var received = new ManualResetEvent(false);
             var lastCallLog = new LastCallLog(commandLine.CallHistoryURL);
             lastCallLog.OnLastCallLogReceived += () => received.Set();
             lastCallLog.OnErrorOccurred += () => received.Set();
-            lastCallLog.UpdateCredentials(DialerSettings.Frank, DialerSettings.Password, 1);
+            lastCallLog.UpdateCredentials(Frank, Password, 1);
             lastCallLog.NumberDialed = "0014155550101";
 
             lastCallLog.GetLastCallLog();
 
-            DialerSettings.Wait(received);
+            ShellRegistry.WaitFor(received);
             HistoryContact call = Assert.Single(lastCallLog.UserCallHistory);
             Assert.Equal("0014155550101", call.Number);
-            Assert.Equal("00:02:17", call.Duration);
+            Assert.InRange(TimeSpan.Parse(call.Duration), TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(10));
+            // one started minute at 0.10 USD (stubs/WebServices/dialer.json)
+            Assert.Equal(before - 0.10m, decimal.Parse(Balance(Frank, Password).Ammount, CultureInfo.InvariantCulture));
         }
 
         [Fact]
         public void CallHistoryBindable_FetchFilterReset_KeepOneCollection()
         {
-            var received = new ManualResetEventSlim();
+            var received = new ManualResetEvent(false);
             CallHistoryBindable history = CallHistoryBindable.GetInstance();
             var bound = history.UserCallHistory;
-            history.SetCredentials(commandLine.CallHistoryURL, DialerSettings.Grace, DialerSettings.Password);
+            history.SetCredentials(commandLine.CallHistoryURL, Grace, Password);
             history.OnCallHistoryReceived += () => received.Set();
 
             history.GetCallHistory();
-            DialerSettings.Wait(received);
+            ShellRegistry.WaitFor(received);
             history.ParseResponse(history.CallHistoryText);
 
             Assert.Equal(new[] { "0014155550106", "00442075550103", "0014155550106" }, bound.Select(c => c.Number));
@@ -217,14 +217,14 @@ namespace MelneRix.Tests
         [Fact]
         public void CountryCode_OfOwnNumber()
         {
-            var received = new ManualResetEventSlim();
+            var received = new ManualResetEvent(false);
             string code = null;
             var countryCode = new CountryCode();
             countryCode.OnCountryCodeReceived += c => { code = c; received.Set(); };
 
-            countryCode.GetCountryCode(commandLine.GetCountryCodeURL, DialerSettings.Grace, DialerSettings.Password, DialerSettings.Grace);
+            countryCode.GetCountryCode(commandLine.GetCountryCodeURL, Grace, Password, Grace);
 
-            DialerSettings.Wait(received);
+            ShellRegistry.WaitFor(received);
             Assert.Equal("44", code);
         }
 
@@ -235,15 +235,15 @@ namespace MelneRix.Tests
         [Fact]
         public void DialerContactList_FetchFilterAndSIPStatus()
         {
-            var received = new ManualResetEventSlim();
+            var received = new ManualResetEvent(false);
             ContactList contactList = ContactList.GetInstance();
             var bound = contactList.SyncedContactList;
             contactList.SetCredentials(commandLine.ContactListURL, string.Empty, string.Empty);
             contactList.OnContactListReceived += () => received.Set();
-            contactList.UpdateCredentials(DialerSettings.Frank, DialerSettings.Password);
+            contactList.UpdateCredentials(Frank, Password);
 
             contactList.GetContactList();
-            DialerSettings.Wait(received);
+            ShellRegistry.WaitFor(received);
             contactList.ParseResponse(contactList.UserContacts);
             Assert.Equal(new[] { "Grace", "Alice", "Bob Office" }, bound.Select(c => c.Name));
 
@@ -251,12 +251,21 @@ namespace MelneRix.Tests
             Contact alice = Assert.Single(bound);
             Assert.Equal(Status.Offline, alice.SIPStatus);
 
-            // Alice's number signs in to the VSip gateway, which tells the presence client.
-            XDocument packet = XDocument.Parse("<presence from='0014155550101@vsip.localhost' to='" + DialerSettings.Frank + "@localhost/VDIM'><show>away</show></presence>");
-            Presence presence = Presence.Parse(packet.Elements(), packet);
-            Assert.Equal(GatewayType.VSip, presence.Gateway);
-            contactList.UpdateContactSIPStatus(presence);
-            Assert.Equal(Status.Away, alice.SIPStatus);
+            // Frank's and Alice's presence clients sign in to the presence server and register on
+            // its VSip gateway, as the pane does; Frank's pane takes the VSip presences it gets.
+            var frankRegistered = new BlockingCollection<GatewayType>();
+            XmppClient frank = SignIn(PresenceClient(Frank), setup: c =>
+            {
+                c.OnPresenceReceived += p => { if (p.Gateway == GatewayType.VSip) contactList.UpdateContactSIPStatus(p); };
+                c.OnGatewayRegistered += g => frankRegistered.Add(g);
+            });
+            frank.RegisterService(Frank, Password, GatewayType.VSip);
+            GatewayType registered;
+            Assert.True(frankRegistered.TryTake(out registered, Timeout) && registered == GatewayType.VSip, "Frank was not registered on VSip");
+            XmppClient aliceClient = SignIn(PresenceClient(Alice));
+            aliceClient.RegisterService(Alice, Password, GatewayType.VSip);
+
+            Assert.True(SpinWait.SpinUntil(() => alice.SIPStatus == Status.Online, Timeout), "Alice did not turn online");
 
             contactList.FilterContactList(string.Empty);
             Assert.Equal(3, bound.Count);
@@ -266,16 +275,16 @@ namespace MelneRix.Tests
         [Fact]
         public void ContactListUploader_UploadsAndServerAnswers200()
         {
-            var received = new ManualResetEventSlim();
+            var received = new ManualResetEvent(false);
             string response = null;
             var uploader = new ContactListUploader();
             uploader.OnContactsUploaded += r => { response = r; received.Set(); };
             uploader.OnErrorOccurred += r => { response = r; received.Set(); };
 
-            uploader.UploadContactList(DialerSettings.Grace, DialerSettings.Password,
+            uploader.UploadContactList(Grace, Password,
                 "<contacts><contact name=\"Frank\" number=\"0014155550106\" /></contacts>");
 
-            DialerSettings.Wait(received);
+            ShellRegistry.WaitFor(received);
             Assert.Contains("200", response);
         }
 
@@ -292,15 +301,15 @@ namespace MelneRix.Tests
             recent.Clear();
             recent.Add("0014155550101", RecentContact.CallStatus.Dialed, "00:01:02", RecentContact.CallGateway.Zenbenex);
             recent.Add("someone@gmail.com", RecentContact.CallStatus.Received, "00:00:40", RecentContact.CallGateway.GTalk);
-            stored.UpdateRecentCallHistory(DialerSettings.Frank, recent.ToString());
+            stored.UpdateRecentCallHistory(Frank, recent.ToString());
             recent.Clear();
             recent.Add("00442075550103", RecentContact.CallStatus.Missed, "00:00:00", RecentContact.CallGateway.Zenbenex);
-            stored.UpdateRecentCallHistory(DialerSettings.Grace, recent.ToString());
+            stored.UpdateRecentCallHistory(Grace, recent.ToString());
             stored.Save();
 
             stored.Load();
             recent.Clear();
-            recent.Parse(stored.GetRecentCallHistory(DialerSettings.Frank));
+            recent.Parse(stored.GetRecentCallHistory(Frank));
             Assert.Equal(new[] { "someone@gmail.com", "0014155550101" }, recent.Numbers.Select(c => c.ContactNumber));
             RecentContact newest = recent.Numbers[0];
             Assert.Equal(RecentContact.CallStatus.Received, newest.CallType);
@@ -308,7 +317,7 @@ namespace MelneRix.Tests
             Assert.Equal(RecentContact.CallGateway.GTalk, newest.Gateway);
 
             recent.Clear();
-            recent.Parse(stored.GetRecentCallHistory(DialerSettings.Grace));
+            recent.Parse(stored.GetRecentCallHistory(Grace));
             RecentContact missed = Assert.Single(recent.Numbers);
             Assert.Equal("00442075550103", missed.ContactNumber);
             Assert.Equal(RecentContact.CallStatus.Missed, missed.CallType);

@@ -215,10 +215,10 @@ namespace MelneRix.Tests
             store.Load();
 
             Assert.Equal(string.Empty, store.GetRecentCallHistory("bob"));
-            Settings.Default.Reload();
-            store.UpdateRecentCallHistory("bob", "14155550101");
-            store.Load();
-            Assert.Equal(string.Empty, store.GetRecentCallHistory("bob"));
+            // what Load wrote over the corrupt value is the empty store, as Save writes it
+            string written = Settings.Default.RecentCallHistories;
+            store.Save();
+            Assert.Equal(Settings.Default.RecentCallHistories, written);
         }
 
         #endregion

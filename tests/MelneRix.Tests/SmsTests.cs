@@ -17,8 +17,9 @@ namespace MelneRix.Tests
         public static CommandLine SignedIn()
         {
             CommandLine commandLine = ShellRegistry.CommandLine;
-            // As sign-in sets them (IxleLio.cs: UserName = the full registered number).
-            commandLine.UserName = "0014155550110";
+            // As sign-in sets them (IxleLio.cs: UserName = the registered number, its leading zeros
+            // trimmed by the login screen).
+            commandLine.UserName = "14155550110";
             commandLine.Password = "secret";
             return commandLine;
         }

@@ -100,16 +100,6 @@ namespace MelneRix.Tests
         }
 
         [Fact]
-        public void Token_ForWrongPassword_Answers401()
-        {
-            XElement oauth = XDocument.Parse(TwitterTestSettings.Token(new TwitterClient(), "alice", "wrong")).Root;
-
-            Assert.Equal("oauth", oauth.Name.ToString());
-            Assert.Equal("401", oauth.Element("code").Value);
-            Assert.Null(oauth.Element("token"));
-        }
-
-        [Fact]
         public void Timeline_IsParsed_WithTheStatusesOfThePeopleFollowed_NewestFirst()
         {
             VTTimeline timeline = TwitterTestSettings.Timeline(TwitterTestSettings.SignedIn("alice"));

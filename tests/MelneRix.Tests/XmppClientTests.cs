@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
+using WelleNo;
+using WelleNo.WebDialerUtils;
 using Xmpp;
 using Xmpp.Protocol;
 using Xunit;
@@ -41,6 +43,33 @@ namespace MelneRix.Tests
             Assert.True(wrongResults.TryTake(out result, Timeout));
             Assert.Equal(AutenticationResult.Unauthorized, result);
             Assert.False(wrong.Connected);
+        }
+
+        /// <summary>
+        /// The login screen's sign-in: the registered number looked up and trimmed of its leading
+        /// zeros (LoginScreen.OnRegisteredNumberReceived) is the user of IM and of the dialer's
+        /// presence client, both with the resource "VDIM"; neither replaces the other.
+        /// </summary>
+        [Fact]
+        public void LoginScreen_TrimmedRegisteredNumber_SignsInToIMAndPresence()
+        {
+            CommandLine settings = ShellRegistry.CommandLine;
+            string number = null;
+            ManualResetEvent received = new ManualResetEvent(false);
+            RegisteredNumber registeredNumber = new RegisteredNumber();
+            registeredNumber.OnRegisteredNumberReceived += n => { number = n; received.Set(); };
+            registeredNumber.GetRegisteredNumber(settings.GetRegisteredNumberURL, "alice");
+            ShellRegistry.WaitFor(received);
+            string user = number.TrimStart('0');
+
+            XmppClient im = SignIn(NewClient(user, "secret", resource: "VDIM"));
+            ManualResetEventSlim imDropped = new ManualResetEventSlim();
+            im.OnDisconnect += () => imDropped.Set();
+            im.OnConnectionError += ex => imDropped.Set();
+            XmppClient presence = SignIn(PresenceClient(user));
+
+            Assert.False(imDropped.Wait(2000), "the presence client's sign-in threw the IM client out");
+            Assert.True(im.Connected && presence.Connected);
         }
 
         [Fact]

@@ -359,15 +359,15 @@ namespace MelneRix.Tests
             try
             {
                 quinn = SignIn("quinn", setup: c => q.Hook(c));
-                quinn.RegisterService("quinn.msn", "", GatewayType.WindowsLive);
+                quinn.RegisterService("quinn@hotmail.test", "", GatewayType.WindowsLive);
                 Assert.True(Wait(q.RegisterErrors, g => g == GatewayType.WindowsLive), "no register error without a password");
 
-                LoginToGateway(quinn, "quinn.msn", q);
+                LoginToGateway(quinn, "quinn@hotmail.test", q);
                 rose = SignIn("rose", setup: c => r.Hook(c));
-                LoginToGateway(rose, "rose.msn", r);
+                LoginToGateway(rose, "rose@hotmail.test", r);
 
                 // Each sees the other as an MSN contact and they chat through the transport.
-                XmppId roseOnMsn = new XmppId("rose.msn", "msn.localhost", null), quinnOnMsn = new XmppId("quinn.msn", "msn.localhost", null);
+                XmppId roseOnMsn = new XmppId("rose%hotmail.test", "msn.localhost", null), quinnOnMsn = new XmppId("quinn%hotmail.test", "msn.localhost", null);
                 Assert.True(Wait(q.Roster, item => item.XID == roseOnMsn), "rose is not in quinn's roster");
                 int index;
                 ContactDetails details;
@@ -382,8 +382,8 @@ namespace MelneRix.Tests
                 SignIn("quinn", setup: c => q2.Hook(c));
                 XmppGatewayInfo msn = null;
                 Assert.True(Wait(q2.Registrations, info => (msn = info).Gateway == GatewayType.WindowsLive), "no MSN registration at sign-in");
-                Assert.Equal("quinn.msn", msn.UserName);
-                Assert.Equal("secret-quinn.msn", msn.Password);
+                Assert.Equal("quinn@hotmail.test", msn.UserName);
+                Assert.Equal("secret-quinn@hotmail.test", msn.Password);
 
                 // as IMTabPage.LogoutFromGateway does
                 quinn.ContactList.RemoveAllContacts(GatewayType.WindowsLive);

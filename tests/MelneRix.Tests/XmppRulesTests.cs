@@ -117,13 +117,9 @@ namespace MelneRix.Tests
         [Fact]
         public void Connect_NoServer_RaisesConnectionError()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
             XmppClient client = new XmppClient();
             client.Host = "localhost";
-            client.Port = port;
+            client.Port = new Uri(ShellRegistry.ClosedPortURL()).Port;
             BlockingCollection<Exception> errors = new BlockingCollection<Exception>();
             client.OnConnectionError += ex => errors.Add(ex);
             try

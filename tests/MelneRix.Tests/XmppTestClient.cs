@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using WelleNo;
 using Xmpp;
 using Xmpp.Protocol;
 using Xunit;
@@ -18,8 +19,9 @@ namespace MelneRix.Tests
     }
 
     /// <summary>
-    /// Signs clients in to prosody on 127.0.0.1:5222 (stubs/start.sh) as IMTabPage.LoginToIM does,
-    /// each with a resource of its own, and closes them after the test.
+    /// Signs clients in to prosody (stubs/start.sh) as IMTabPage.LoginToIM does, at the server the
+    /// registry settings name (src/MelneRix.reg, read through CommandLine), each with a resource of
+    /// its own unless told, and closes them after the test.
     /// </summary>
     public abstract class XmppTestClient : IDisposable
     {
@@ -28,18 +30,29 @@ namespace MelneRix.Tests
         List<XmppClient> clients = new List<XmppClient>();
 
         /// <summary>
-        /// A client set up as IMTabPage.LoginToIM sets it up, authenticating as soon as the stream
+        /// A client set up as IMTabPage.LoginToIM sets it up (IMServer, IMServerPort), or as the
+        /// dialer's presence client when given PresenceServer, authenticating as soon as the stream
         /// is up (client_OnConnectionEstablished).
         /// </summary>
-        protected XmppClient NewClient(string user, string password, int port = 5222)
+        protected XmppClient NewClient(string user, string password, int port = 0, string host = null, string resource = null)
         {
+            CommandLine settings = ShellRegistry.CommandLine;
             XmppClient client = new XmppClient();
-            client.Host = "localhost";
-            client.Port = port;
-            client.Account = new XmppAccount(user, password, "test-" + Guid.NewGuid().ToString("N"), client.Host, XmppServices.Jabber);
+            client.Host = host ?? settings.IMServerHost;
+            client.Port = port != 0 ? port : settings.IMServerPort;
+            client.Account = new XmppAccount(user, password, resource ?? "test-" + Guid.NewGuid().ToString("N"), client.Host, XmppServices.Jabber);
             client.OnConnectionEstablished += () => client.Authenticate();
             clients.Add(client);
             return client;
+        }
+
+        /// <summary>
+        /// A client set up as DialerContactListChildTabPane.LoginToPresenceServer sets it up.
+        /// </summary>
+        protected XmppClient PresenceClient(string user)
+        {
+            CommandLine settings = ShellRegistry.CommandLine;
+            return NewClient(user, "secret", settings.PresenceServerPort, settings.PresenceServerHost, "VDIM");
         }
 
         /// <summary>
@@ -48,7 +61,12 @@ namespace MelneRix.Tests
         /// </summary>
         protected XmppClient SignIn(string user, Presence.PresenceType status = Presence.PresenceType.Available, string message = "", Action<XmppClient> setup = null)
         {
-            XmppClient client = NewClient(user, "secret");
+            return SignIn(NewClient(user, "secret"), status, message, setup);
+        }
+
+        protected XmppClient SignIn(XmppClient client, Presence.PresenceType status = Presence.PresenceType.Available, string message = "", Action<XmppClient> setup = null)
+        {
+            string user = client.Account.User;
             BlockingCollection<AutenticationResult> results = new BlockingCollection<AutenticationResult>();
             client.OnAuthenticationResponse += r => results.Add(r);
             if (setup != null)
