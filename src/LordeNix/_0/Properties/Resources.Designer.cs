@@ -49,25 +49,5 @@ namespace LordeNix._0.Properties {
                 resourceCulture = value;
             }
         }
-        
-        /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap.
-        /// </summary>
-        internal static System.Drawing.Bitmap DiagnosticsOperationCompleted {
-            get {
-                object obj = ResourceManager.GetObject("DiagnosticsOperationCompleted", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized resource of type System.Byte[].
-        /// </summary>
-        internal static byte[] MyAccountSmallIcon {
-            get {
-                object obj = ResourceManager.GetObject("MyAccountSmallIcon", resourceCulture);
-                return ((byte[])(obj));
-            }
-        }
     }
 }
