@@ -492,7 +492,7 @@ namespace LordeNix._0
         }
 
         /// <summary>
-        /// Click event of Logout button
+        /// Logs the user out and shows the login page (called directly; the Logout button takes no clicks)
         /// </summary>
         void btnLogout_OnClick(bool saveRecentCallHistory)
         {
