@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Net;
 using NLog;
 using WelleNo;
 
@@ -70,10 +68,7 @@ namespace DraveRo.WebDialerUtils
         {
             try
             {
-                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(UpdateURL);
-                request.ReadWriteTimeout = 30000;
-                request.Method = "GET";
-                request.BeginGetResponse(new AsyncCallback(DoHTTPGetResponseCallback), request);
+                WebDialerRequest.Get(UpdateURL, CompareVersions, OnRequestFailed);
             }
             catch (Exception ex)
             {
@@ -82,19 +77,12 @@ namespace DraveRo.WebDialerUtils
             }
         }
 
-        private void DoHTTPGetResponseCallback(IAsyncResult ar)
+        private void CompareVersions(string reply)
         {
             bool newVersionAvailable;
             try
             {
-                HttpWebRequest req = ar.AsyncState as HttpWebRequest;
-                string reply;
-                using (HttpWebResponse resp = req.EndGetResponse(ar) as HttpWebResponse)
-                using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
-                {
-                    reply = reader.ReadToEnd().Trim();
-                }
-
+                reply = reply.Trim();
                 Version latest = new Version(reply);
                 Version installed = new Version(CommandLine.GetInstance().ReleaseVersion);
                 latestVersion = reply;
@@ -102,8 +90,7 @@ namespace DraveRo.WebDialerUtils
             }
             catch (Exception ex)
             {
-                logger.ErrorException("Error occurred while checking for the latest version.", ex);
-                if (OnErrorOccurred != null) { OnErrorOccurred(ex.Message); }
+                OnRequestFailed(ex);
                 return;
             }
 
@@ -115,6 +102,12 @@ namespace DraveRo.WebDialerUtils
             {
                 if (OnLatestVersionInstalled != null) { OnLatestVersionInstalled(); }
             }
+        }
+
+        private void OnRequestFailed(Exception ex)
+        {
+            logger.ErrorException("Error occurred while checking for the latest version.", ex);
+            if (OnErrorOccurred != null) { OnErrorOccurred(ex.Message); }
         }
 
         #endregion

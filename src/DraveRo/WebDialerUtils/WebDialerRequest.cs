@@ -9,16 +9,22 @@ namespace DraveRo.WebDialerUtils
     /// The web dialer's account requests (balance, call history, last call, country code, dialer
     /// contacts, contacts upload, SMS history): an asynchronous GET of url?username=…&amp;password=…
     /// plus any further query text, or an asynchronous form POST, handing on the reply text, or the
-    /// failure, on a worker thread.
+    /// failure, on a worker thread. The registered number and the update check use the plain GET,
+    /// the Twitter client the POST.
     /// </summary>
     internal static class WebDialerRequest
     {
         public static void Get(string url, string sipUser, string sipPassword, string query, Action<string> onReply, Action<Exception> onError)
         {
-            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url
+            Get(url
                 + "?username=" + Uri.EscapeDataString(sipUser)
                 + "&password=" + Uri.EscapeDataString(sipPassword)
-                + query);
+                + query, onReply, onError);
+        }
+
+        public static void Get(string url, Action<string> onReply, Action<Exception> onError)
+        {
+            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
             request.ReadWriteTimeout = 30000;
             request.Method = "GET";
             request.BeginGetResponse(ar => ReadResponse(request, ar, onReply, onError), null);

@@ -1,10 +1,8 @@
 namespace IxleLio.Twitter
 {
     using System;
-    using System.IO;
-    using System.Net;
-    using System.Text;
     using System.Threading;
+    using DraveRo.WebDialerUtils;
     using NLog;
     using WelleNo;
 
@@ -118,76 +116,17 @@ namespace IxleLio.Twitter
         }
 
         /// <summary>
-        /// Posts the form data; the context of the calling thread is captured so that the reply is
-        /// handed to onResponse on that thread.
+        /// Posts the form data through WebDialerRequest; the context of the calling thread is
+        /// captured so that the reply is handed to onResponse on that thread.
         /// </summary>
         private void PostRequest(string url, string dataToPost, Response onResponse, Response onError)
         {
             SynchronizationContext syncContext = SynchronizationContext.Current;
-            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
-            request.ReadWriteTimeout = 30000;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            request.BeginGetRequestStream(
-                                asyncResult => DoHTTPPostRequestReady(asyncResult, syncContext, onResponse, onError),
-                                new HttpWebRequestData<string>()
-                                {
-                                    Request = request,
-                                    Data = dataToPost
-                                });
-        }
-
-        private void DoHTTPPostRequestReady(IAsyncResult asyncResult, SynchronizationContext syncContext, Response onResponse, Response onError)
-        {
-            try
+            WebDialerRequest.Post(url, dataToPost, reply => syncContext.Post(state => onResponse((string)state), reply), ex =>
             {
-                HttpWebRequestData<string> requestData = asyncResult.AsyncState as HttpWebRequestData<string>;
-                HttpWebRequest req = requestData.Request;
-                Stream postStream = req.EndGetRequestStream(asyncResult);
-                Byte[] byteArray = Encoding.GetEncoding("ISO-8859-1").GetBytes(requestData.Data);
-
-                postStream.Write(byteArray, 0, byteArray.Length);
-                postStream.Flush();
-                postStream.Close();
-
-                req.BeginGetResponse(
-                        ar => DoHTTPPostResponseCallback(ar, syncContext, onResponse, onError),
-                        req);
-            }
-            catch (Exception ex)
-            {
-                logger.ErrorException("Exception occurred while sending the twitter request. " + ex.Message + " - " + ex.StackTrace, ex);
+                logger.ErrorException("Exception occurred while sending the twitter request or receiving its response. " + ex.Message + " - " + ex.StackTrace, ex);
                 onError(ex.Message);
-            }
-        }
-
-        private void DoHTTPPostResponseCallback(IAsyncResult ar, SynchronizationContext syncContext, Response onResponse, Response onError)
-        {
-            try
-            {
-                HttpWebRequest req = ar.AsyncState as HttpWebRequest;
-                HttpWebResponse resp = req.EndGetResponse(ar) as HttpWebResponse;
-                string result;
-                using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
-                {
-                    result = reader.ReadToEnd();
-                }
-
-                syncContext.Post(
-                    state => onResponse((state as HttpWebResponseData<string>).Data),
-                    new HttpWebResponseData<string>()
-                    {
-                        Response = resp,
-                        Data = result
-                    });
-            }
-            catch (Exception ex)
-            {
-                logger.ErrorException("Exception occurred while receiving the twitter response. " + ex.Message + " - " + ex.StackTrace, ex);
-                // A refused request still holds its connection until its response is closed.
-                if (ex is WebException && (ex as WebException).Response != null) { (ex as WebException).Response.Close(); }
-                onError(ex.Message);
-            }
+            });
         }
 
         #endregion

@@ -1,8 +1,6 @@
 namespace WelleNo.WebDialerUtils
 {
     using System;
-    using System.IO;
-    using System.Net;
     using NLog;
 
     /// <summary>
@@ -38,10 +36,11 @@ namespace WelleNo.WebDialerUtils
         {
             try
             {
-                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url + "?user=" + Uri.EscapeDataString(userName));
-                request.ReadWriteTimeout = 30000;
-                request.Method = "GET";
-                request.BeginGetResponse(new AsyncCallback(DoHTTPGetResponseCallback), request);
+                DraveRo.WebDialerUtils.WebDialerRequest.Get(url + "?user=" + Uri.EscapeDataString(userName), reply => RaiseNumber(reply.Trim()), ex =>
+                {
+                    logger.ErrorException("Error occurred while reading the registered number.", ex);
+                    RaiseNumber(string.Empty);
+                });
             }
             catch (Exception ex)
             {
@@ -50,24 +49,11 @@ namespace WelleNo.WebDialerUtils
             }
         }
 
-        private void DoHTTPGetResponseCallback(IAsyncResult ar)
+        /// <summary>
+        /// Raises OnErrorOccurred for an empty number, else OnRegisteredNumberReceived.
+        /// </summary>
+        private void RaiseNumber(string number)
         {
-            string number;
-            try
-            {
-                HttpWebRequest req = ar.AsyncState as HttpWebRequest;
-                using (HttpWebResponse resp = req.EndGetResponse(ar) as HttpWebResponse)
-                using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
-                {
-                    number = reader.ReadToEnd().Trim();
-                }
-            }
-            catch (Exception ex)
-            {
-                logger.ErrorException("Error occurred while reading the registered number.", ex);
-                number = string.Empty;
-            }
-
             if (number.Length == 0)
             {
                 if (OnErrorOccurred != null) { OnErrorOccurred(); }
