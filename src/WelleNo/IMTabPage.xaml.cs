@@ -2150,7 +2150,8 @@ namespace WelleNo
         }
 
         /// <summary>
-        /// The VCard sent carries only the nick name.
+        /// The VCard sent carries the new nick name and the own card's photo (as last received or
+        /// sent, if any), as the server replaces the whole card.
         /// </summary>
         internal void UpdateNickName(string nickName)
         {
