@@ -44,11 +44,11 @@ namespace DraveRo
         public String EmoticonText
         {
             get { return emoticonText; }
-            set { emoticonText = value; }
+            set { emoticonText = value; txtEmoticon.Text = value; }
         }
         /// <summary>
-        /// Never shown by this control; OnClick passes the button itself so the handler can read
-        /// it.
+        /// Shown as the button's label, as no emoticon art exists; OnClick passes the button itself
+        /// so the handler can read it.
         /// </summary>
         String emoticonText = string.Empty;
         #endregion
