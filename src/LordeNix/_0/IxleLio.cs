@@ -492,7 +492,7 @@ namespace LordeNix._0
         }
 
         /// <summary>
-        /// Logs the user out and shows the login page (called directly; the Logout button takes no clicks)
+        /// Click event of Logout button
         /// </summary>
         void btnLogout_OnClick(bool saveRecentCallHistory)
         {
