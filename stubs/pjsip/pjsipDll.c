@@ -123,9 +123,20 @@ static char *url_escaped(const char *s)
     return escaped;
 }
 
-/* Sends one HTTP/1.0 request to the web services on host and gives the answer's status code, or 0
-   when they can't be reached. A form is posted; without one the request is a GET. */
-static int http_request(const char *host, const char *path, const char *form)
+/* The form naming an account of the web services, in a new string. */
+static char *credentials(const char *username, const char *password)
+{
+    char *user = url_escaped(username), *pass = url_escaped(password), *form = NULL;
+    if (asprintf(&form, "username=%s&password=%s", user, pass) < 0)
+        form = NULL;
+    free(user);
+    free(pass);
+    return form;
+}
+
+/* Posts a form to the web services on host (HTTP/1.0) and gives the answer's status code, or 0 when
+   they can't be reached. */
+static int http_post(const char *host, const char *path, const char *form)
 {
     struct addrinfo hints = { 0 }, *addr;
     hints.ai_socktype = SOCK_STREAM;
@@ -135,10 +146,8 @@ static int http_request(const char *host, const char *path, const char *form)
     int status = 0;
     if (fd >= 0 && connect(fd, addr->ai_addr, addr->ai_addrlen) == 0) {
         char *request;
-        int length = form
-            ? asprintf(&request, "POST %s HTTP/1.0\r\nHost: %s\r\nContent-Type: application/x-www-form-urlencoded\r\n"
-                       "Content-Length: %zu\r\n\r\n%s", path, host, strlen(form), form)
-            : asprintf(&request, "GET %s HTTP/1.0\r\nHost: %s\r\n\r\n", path, host);
+        int length = asprintf(&request, "POST %s HTTP/1.0\r\nHost: %s\r\nContent-Type: application/x-www-form-urlencoded\r\n"
+                              "Content-Length: %zu\r\n\r\n%s", path, host, strlen(form), form);
         char answer[256] = "";
         if (length > 0 && send(fd, request, length, MSG_NOSIGNAL) == length) {
             /* the status line, then the rest until the server closes */
@@ -194,7 +203,7 @@ static void *worker(void *arg)
         pthread_mutex_unlock(&lock);
 
         if (ev->kind == EV_RECORD)
-            http_request(ev->host, "/callrecord", ev->text);
+            http_post(ev->host, "/callrecord", ev->text);
         else if (deliver) {
             if (ev->kind == EV_REG && rcb)
                 rcb(ev->id, ev->value);
@@ -375,12 +384,9 @@ EXPORT int dll_registerAccount(const char *uri, const char *reguri, const char *
     (void)name;
     (void)proxy;
     /* the SIP server's check of the account, asked of the web services before the lock is taken */
-    char *host = uri_host(reguri), *user = url_escaped(username), *pass = url_escaped(password), *path = NULL;
-    int accepted = asprintf(&path, "/checkbalance?username=%s&password=%s", user, pass) > 0
-        && http_request(host, path, NULL) == 200;
-    free(path);
-    free(user);
-    free(pass);
+    char *host = uri_host(reguri), *account = credentials(username, password);
+    int accepted = account && http_post(host, "/checkbalance", account) == 200;
+    free(account);
     pthread_mutex_lock(&lock);
     int id = -1;
     if (started) {
@@ -440,17 +446,16 @@ EXPORT int dll_releaseCall(int callId)
             /* the SIP server's call log: the number called is the user part of the remote URI */
             account_t *a = &accounts[c->account];
             char *number = strndup(c->remote + 4, strcspn(c->remote + 4, "@"));
-            char *user = url_escaped(a->username), *pass = url_escaped(a->password), *called = url_escaped(number);
+            char *account = credentials(a->username, a->password), *called = url_escaped(number);
             long seconds = (long)(now() - c->connected);
             char *form;
-            if (asprintf(&form, "username=%s&password=%s&number=%s&duration=%02ld:%02ld:%02ld", user, pass, called,
-                         seconds / 3600, seconds / 60 % 60, seconds % 60) > 0) {
+            if (account && asprintf(&form, "%s&number=%s&duration=%02ld:%02ld:%02ld", account, called,
+                                    seconds / 3600, seconds / 60 % 60, seconds % 60) > 0) {
                 post(EV_RECORD, callId, 0, 0, form)->host = dup_str(a->host);
                 free(form);
             }
             free(number);
-            free(user);
-            free(pass);
+            free(account);
             free(called);
         }
         set_call_state(callId, STATE_DISCONNECTED);
