@@ -278,7 +278,7 @@ namespace DraveRo
             // escaped again.
             string message = txtMessage.Text.Replace("%", "%25").Replace("+", "%2B").Replace("&", "%26");
 
-            string dataToSend = string.Format(@"language=en&username={0}&password={1}&tophone={2}&CCode=00&message={3}", cmdLine.UserName, cmdLine.Password, tophone, message);
+            string dataToSend = string.Format(@"language=en&username={0}&password={1}&tophone={2}&CCode=00&message={3}", Uri.EscapeDataString(cmdLine.UserName), Uri.EscapeDataString(cmdLine.Password), tophone, message);
 
             sendSMSUtrils.SendMessage(cmdLine.SendSMSURL, dataToSend);
             // The animation starts after SendMessage is called; it is stopped by either the error

@@ -56,11 +56,13 @@ namespace DraveRo
             {
                 return type;
             }
-            // Shows the normal layer of the new type only; the normal layer of the old type is not
-            // hidden, so switching from Green to Grey keeps rectNormal visible.
+            // Hides both normal layers, then shows the one of the new type, so switching from Green
+            // to Grey or back leaves a single normal layer visible.
             set
             {
                 type = value;
+                rectNormal.Visibility = Visibility.Collapsed;
+                imgGreyNormal.Visibility = Visibility.Collapsed;
                 if (value == ActionButtonType.Green)
                     rectNormal.Visibility = Visibility.Visible;
                 else

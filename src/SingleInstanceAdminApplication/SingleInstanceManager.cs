@@ -40,18 +40,19 @@ namespace SingleInstanceAdminApplication
             Process current = Process.GetCurrentProcess();
             // Only processes with this exact image name are matched, so a copy started from a
             // renamed executable is not found and falls through to the single-instance check in
-            // Run.
+            // Run. A launch with arguments also goes on to Run, which forwards them to the running
+            // instance's OnStartupNextInstance.
             foreach (Process process in Process.GetProcessesByName("ZenbenexDektop"))
             {
                 // The current process also carries this name when built under it, so it must be
                 // excluded or every launch would exit here.
-                if (process.Id != current.Id)
+                if (process.Id != current.Id && args.Length == 0)
                 {
                     logger.Debug("Another instance is already running, foregrounding the already launched instance.");
                     // MainWindowHandle is zero when the other process has no visible main window,
                     // and then nothing is brought forward but this launch still exits.
                     SetForegroundWindow(process.MainWindowHandle);
-                    ShowWindow(process.MainWindowHandle, SW_SHOW);
+                    ShowWindow(process.MainWindowHandle, SW_RESTORE);
 
                     logger.Debug("Exiting the current instance as another instance is already running.");
 
@@ -145,6 +146,8 @@ namespace SingleInstanceAdminApplication
             base.OnStartupNextInstance(eventArgs);
 
             this.App.ixleLio.Activate();
+            if (this.App.ixleLio.WindowState == WindowState.Minimized)
+                this.App.ixleLio.WindowState = WindowState.Normal;
             // The false argument marks these arguments as coming from a later launch rather than
             // the first start.
             this.App.ProcessArgs(eventArgs.CommandLine.ToArray(), false);

@@ -29,7 +29,7 @@ namespace MelneRix.Tests
         {
             string tophone = string.Join(";", recipients).Replace(";", ",").Replace(" ", "").Replace("+", "%2B");
             string message = text.Replace("%", "%25").Replace("+", "%2B").Replace("&", "%26");
-            return string.Format(@"language=en&username={0}&password={1}&tophone={2}&CCode=00&message={3}", cmdLine.UserName, cmdLine.Password, tophone, message);
+            return string.Format(@"language=en&username={0}&password={1}&tophone={2}&CCode=00&message={3}", Uri.EscapeDataString(cmdLine.UserName), Uri.EscapeDataString(cmdLine.Password), tophone, message);
         }
     }
 

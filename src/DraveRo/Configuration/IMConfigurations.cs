@@ -65,8 +65,7 @@ namespace DraveRo.Configuration
         {
             foreach (User user in userConfigurations)
             {
-                // The lookup ignores case, but ForgetUser compares names exactly, so a name found
-                // here may not be removed there if the casing differs.
+                // The lookup ignores case, as ForgetUser does.
                 if (user.UserName.ToLower() == userName.ToLower())
                     return user;
             }
@@ -214,9 +213,9 @@ namespace DraveRo.Configuration
                 xmlUserElement.AppendChild(xmlLastLoggedInElement);
 
                 XmlElement xmlPersonalMessageElement = xmlDoc.CreateElement("PersonalMessage");
-                // ASCII encoding turns characters outside 0 to 127 into '?', so such characters in
-                // the personal message do not survive a save and load.
-                xmlPersonalMessageElement.InnerText = Convert.ToBase64String(Encoding.ASCII.GetBytes(user.PersonalMessage));
+                // UTF-8 keeps every character of the personal message through a save and load, and
+                // reads messages stored as ASCII the same.
+                xmlPersonalMessageElement.InnerText = Convert.ToBase64String(Encoding.UTF8.GetBytes(user.PersonalMessage));
                 xmlUserElement.AppendChild(xmlPersonalMessageElement);
 
                 XmlElement xmlIMSettingsElement = xmlDoc.CreateElement("IMSettings");
@@ -448,7 +447,7 @@ namespace DraveRo.Configuration
                     case "PersonalMessage":
                         // Invalid Base64 throws here and fails the whole load, which triggers the
                         // reset in LoadConfigurations.
-                        user.PersonalMessage = Encoding.ASCII.GetString(Convert.FromBase64String(xmlNode.InnerText));
+                        user.PersonalMessage = Encoding.UTF8.GetString(Convert.FromBase64String(xmlNode.InnerText));
                         break;
 
                     case "IMSettings":
@@ -602,8 +601,8 @@ namespace DraveRo.Configuration
             foreach (User user in userConfigurations)
             {
                 index++;
-                // Exact, case-sensitive match; only the first matching profile is removed.
-                if (user.UserName == userName)
+                // Ignores case, as GetUser does; only the first matching profile is removed.
+                if (user.UserName.ToLower() == userName.ToLower())
                 {
                     bFound = true;
                     break;

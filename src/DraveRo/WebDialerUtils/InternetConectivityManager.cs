@@ -80,6 +80,7 @@ namespace DraveRo.WebDialerUtils
                 StreamReader readStream = new StreamReader(s);
 
                 String dataString = readStream.ReadToEnd();
+                response.Close();
                 // A response with an empty body counts as unavailable, the same as a failed
                 // request.
                 if (dataString.Length == 0)

@@ -44,10 +44,12 @@ namespace DraveRo.WebDialerUtils
                 // only otherwise.
                 RequestCachePolicy policy = new RequestCachePolicy(RequestCacheLevel.CacheIfAvailable);
 
-                System.Net.WebClient client = new System.Net.WebClient();
-                client.CachePolicy = policy;
-                byte[] data = client.DownloadData(url);
-                return data;
+                using (System.Net.WebClient client = new System.Net.WebClient())
+                {
+                    client.CachePolicy = policy;
+                    byte[] data = client.DownloadData(url);
+                    return data;
+                }
             }
             catch (Exception)
             {

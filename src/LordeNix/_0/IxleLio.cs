@@ -512,7 +512,7 @@ namespace LordeNix._0
 
                     // Call history is saved only when the caller asks for it, so a failed first
                     // login does not overwrite the stored history. Failures while saving are
-                    // swallowed and do not stop the logout.
+                    // logged and do not stop the logout.
                     if (saveRecentCallHistory)
                     {
                         try
@@ -523,7 +523,9 @@ namespace LordeNix._0
                             recentCallHistories.Save();
                         }
                         catch (Exception recoveryException)
-                        { string message = recoveryException.Message; }
+                        {
+                            logger.ErrorException("Exception occurred while saving the recent call history on user logout. " + recoveryException.Message + " - " + recoveryException.StackTrace, recoveryException);
+                        }
                     }
 
                     imConfigurations.SaveConfigurations();
@@ -812,7 +814,9 @@ namespace LordeNix._0
                             recentCallHistories.Save();
                         }
                         catch (Exception ex)
-                        { string message = ex.Message; }
+                        {
+                            logger.ErrorException("Exception occurred while saving the recent call history on exit. " + ex.Message + " - " + ex.StackTrace, ex);
+                        }
 
                         imConfigurations.SaveConfigurations();
                     }
@@ -907,8 +911,10 @@ namespace LordeNix._0
                 // The icon is loaded from an Images folder next to the executable. If the file is
                 // missing, the catch reports it and the tray icon is left without an icon.
                 path = path.Substring(0, path.LastIndexOf("\\")) + "\\Images\\MelneRixIM.ico";
-                Stream iconStream = new FileStream(path, FileMode.Open, FileAccess.Read);
-                m_notifyIcon.Icon = new System.Drawing.Icon(iconStream);
+                using (Stream iconStream = new FileStream(path, FileMode.Open, FileAccess.Read))
+                {
+                    m_notifyIcon.Icon = new System.Drawing.Icon(iconStream);
+                }
                 m_notifyIcon.DoubleClick += new EventHandler(m_notifyIcon_DoubleClick);
             }
             catch (Exception ex)
@@ -1073,7 +1079,9 @@ namespace LordeNix._0
                             recentCallHistories.Save();
                         }
                         catch (Exception ex)
-                        { string message = ex.Message; }
+                        {
+                            logger.ErrorException("Exception occurred while saving the recent call history on exit from System Tray Context Menu. " + ex.Message + " - " + ex.StackTrace, ex);
+                        }
 
                         imConfigurations.SaveConfigurations();
                         GlobalConfiguration.GatewaySettings.Reset();
