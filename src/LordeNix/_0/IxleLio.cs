@@ -190,9 +190,8 @@ namespace LordeNix._0
                 if ((DateTime.Now - lastUpdatedDateTIme).Days >= 1)
                 {
                     applicationUpdateChecker.CheckForLatestVersion();
-                    // The stored time is updated after CheckForLatestVersion returns, so a check
-                    // that throws leaves the old time in place. The exception also ends this
-                    // thread, because nothing here catches it.
+                    // CheckForLatestVersion only starts the request and reports its own errors,
+                    // so the stored time is updated whether or not the check succeeds.
                     CommandLine.GetInstance().UpdateLastUpdateCheckedDateTime();
                 }
                 // Wakes every hour but only contacts the update server when at least one whole day
@@ -529,14 +528,15 @@ namespace LordeNix._0
                     }
 
                     imConfigurations.SaveConfigurations();
-                    // Gateway settings are global and shared. They are reset on both the success
-                    // and the failure path so the next user does not inherit them.
-                    GlobalConfiguration.GatewaySettings.Reset();
+                    // Gateway settings are global and shared. They are replaced on both the success
+                    // and the failure path so the next user does not inherit them, and a stored user
+                    // still holding the old object keeps its settings.
+                    GlobalConfiguration.GatewaySettings = new MessengerSettings();
                 }
                 catch (Exception ex)
                 {
                     logger.ErrorException("Exception occurred while saving the Configuration on user logout. " + ex.Message + " - " + ex.StackTrace, ex);
-                    GlobalConfiguration.GatewaySettings.Reset();
+                    GlobalConfiguration.GatewaySettings = new MessengerSettings();
                 }
 
                 #endregion
