@@ -121,9 +121,9 @@ namespace WelleNo
             switch (gateway)
             {
                 case Xmpp.GatewayType.None:
-                    // The star lets an empty string match; empty input is turned away by the
-                    // caller before this point.
-                    MyRegularExpression = new Regex("(^[0-9]*$)");
+                    // The plus needs at least one digit, so an id left empty once the caller strips
+                    // its spaces is turned away here.
+                    MyRegularExpression = new Regex("(^[0-9]+$)");
                     if (!MyRegularExpression.IsMatch(number))
                     {
                         MessageBox.Show("Invalid phone number provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -132,9 +132,8 @@ namespace WelleNo
                     break;
 
                 case Xmpp.GatewayType.WindowsLive:
-                    // Not anchored, so the input passes if an address-shaped part appears anywhere
-                    // in it.
-                    MyRegularExpression = new Regex(@"[A-Za-z0-9._%-]+@[A-Za-z0-9._%-]+\.[A-Za-z]{2,4}");
+                    // Anchored, so the whole input must be the address.
+                    MyRegularExpression = new Regex(@"^[A-Za-z0-9._%-]+@[A-Za-z0-9._%-]+\.[A-Za-z]{2,}$");
                     if (!MyRegularExpression.IsMatch(number))
                     {
                         MessageBox.Show("Invalid email address provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -143,9 +142,9 @@ namespace WelleNo
                     break;
 
                 case Xmpp.GatewayType.Google:
-                    // Allows 1 to 40 characters from letters, digits and . _ % -; '@' is not among
-                    // them.
-                    MyRegularExpression = new Regex(@"^[a-zA-Z0-9._%-]{1,40}$");
+                    // Allows 1 to 40 characters from letters, digits and . _ % - @, so the email
+                    // address the label asks for passes.
+                    MyRegularExpression = new Regex(@"^[a-zA-Z0-9._%@-]{1,40}$");
                     if (!MyRegularExpression.IsMatch(number))
                     {
                         MessageBox.Show("Invalid GTalk id provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -154,7 +153,7 @@ namespace WelleNo
                     break;
 
                 case Xmpp.GatewayType.Yahoo:
-                    MyRegularExpression = new Regex(@"^[a-zA-Z0-9._%-]{1,40}$");
+                    MyRegularExpression = new Regex(@"^[a-zA-Z0-9._%@-]{1,40}$");
                     if (!MyRegularExpression.IsMatch(number))
                     {
                         MessageBox.Show("Invalid Yahoo! id provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);

@@ -699,20 +699,19 @@ namespace WelleNo
             if (string.IsNullOrEmpty(textToDial))
                 return;
 
-            if (IsMyOwnNumber(txtNumberToDial.Text) == true)
+            if (IsMyOwnNumber(textToDial) == true)
             {
                 MessageBox.Show("You cannot make call to your own number.", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
 
-            // This is set before the busy check, so a click during an active call still marks the
-            // call as answered.
-            CallAnswered = true; 
-
             // Only one call may be active. The flag is claimed here, and every early exit below
             // must clear it again, or the dial button stays blocked.
             if (WebDialerServices.GetInstance().IsSomeCallActive == true) return;
             WebDialerServices.GetInstance().IsSomeCallActive = true;
+            // This is set after the busy check, so a click during an active call leaves that call's
+            // answered state alone.
+            CallAnswered = true; 
              
             // Classification order: a "@gmail.com" address is GTalk. After "+" becomes "00",
             // digits only means the Zenbenex network. Anything else is treated as Skype, which no

@@ -197,10 +197,11 @@ namespace WelleNo
                 imgEndCallHover.Visibility = Visibility.Visible;
                 imgEndCallClicked.Visibility = Visibility.Hidden;
             }
-            // IAmClicked is not cleared here; it stays true until the next MouseLeave, so a
-            // release without a new press inside still fires OnClick.
+            // IAmClicked is cleared on release, so a later release without a new press inside
+            // fires nothing.
             if (IAmClicked && OnClick != null)
                 OnClick();
+            IAmClicked = false;
         }
     }
 }

@@ -129,6 +129,8 @@ namespace WelleNo
 			string userName = CommandLine.GetInstance().SIPUser;
 			string password = CommandLine.GetInstance().SIPPassword;
 			presenceClient.Account = new XmppAccount(userName, password, "VDIM", presenceClient.Host, XmppServices.Jabber);
+			// Connection errors count again from this login on.
+			bLoggingOut = false;
 			StartPresenceClient();
 		}
 
@@ -444,8 +446,8 @@ namespace WelleNo
 
 		internal void Reset()
 		{
-			// Set before logging out so the connection error this causes is ignored. Nothing here
-			// clears it again.
+			// Set before logging out so the connection error this causes is ignored.
+			// LoginToPresenceServer clears it again.
 			bLoggingOut = true;
 			IsContactListSynced = false;
 			StopPresenceClient();

@@ -77,14 +77,15 @@ namespace WelleNo
 
 			CaptureDevicesCollection captureDeviceCollection = new CaptureDevicesCollection();
 			// A removal is found only by count. For example, 2 capture devices now against 3 combo
-			// items marks the recording list as changed.
-			if (captureDeviceCollection.Count < this.cmbRecordingDevices.Items.Count)
+			// items marks the recording list as changed. The combo items belong to the UI thread, so
+			// they are counted through the Dispatcher.
+			if (captureDeviceCollection.Count < this.cmbRecordingDevices.Dispatcher.Invoke(new Func<int>(() => this.cmbRecordingDevices.Items.Count)))
 			{
 				captureDeviceRemoved = true;
 			}
 
 			DevicesCollection playbackDeviceCollection = new DevicesCollection();
-			if (playbackDeviceCollection.Count < this.cmbPlaybackDevices.Items.Count)
+			if (playbackDeviceCollection.Count < this.cmbPlaybackDevices.Dispatcher.Invoke(new Func<int>(() => this.cmbPlaybackDevices.Items.Count)))
 			{
 				playbackDeviceRemoved = true;
 			}
@@ -205,10 +206,11 @@ namespace WelleNo
 			{
 				// The index is raised before the check, so it ends at the position of the first
 				// description not yet in the combo box. Only that first new device is added for
-				// each list.
+				// each list. The combo items belong to the UI thread, so they are searched through
+				// the Dispatcher.
 				captureDeviceIndex++;
 				
-				int result = this.cmbRecordingDevices.Items.IndexOf(info.Description);
+				int result = this.cmbRecordingDevices.Dispatcher.Invoke(new Func<int>(() => this.cmbRecordingDevices.Items.IndexOf(info.Description)));
 				if (result < 0)
 				{
 					captureDeviceAdded = true;
@@ -225,7 +227,7 @@ namespace WelleNo
 			{
 				playbackDeviceIndex++;
 				
-				int result = this.cmbPlaybackDevices.Items.IndexOf(info.Description);
+				int result = this.cmbPlaybackDevices.Dispatcher.Invoke(new Func<int>(() => this.cmbPlaybackDevices.Items.IndexOf(info.Description)));
 				if (result < 0)
 				{
 					playbackDeviceAdded = true;

@@ -252,6 +252,11 @@ namespace WelleNo
                         this.twitterSettingsItem.BeginAnimation();
                     }
                     break;
+                case Xmpp.GatewayType.Facebook:
+                    {
+                        this.facebookSettingsItem.BeginAnimation();
+                    }
+                    break;
             }
 
 

@@ -578,7 +578,7 @@ namespace WelleNo
 
         /// <summary>
         /// The SIP, SMS-progress and IM logins start in this order. Any exception from starting the
-        /// detector is swallowed, so it cannot stop the login.
+        /// detector is logged, so it cannot stop the login.
         /// </summary>
         internal void Login()
         {
@@ -590,8 +590,9 @@ namespace WelleNo
             {
                 settingsTabPage.StartDetector();
             }
-            catch (Exception)
+            catch (Exception x)
             {
+                applicationLogger.ErrorException("Exception occurred while starting the device detector. " + x.Message + " - " + x.StackTrace, x);
             }
         }
 

@@ -353,9 +353,10 @@ namespace WelleNo
         }
 
         /// <summary>
-        /// nIndex is a position in sessions.Sessions. After removal the first remaining session
-        /// becomes selected. For example, closing index 2 of 3 leaves 2 sessions and selects index
-        /// 0. With none left, both session tabs are hidden and the Contacts pane is shown.
+        /// nIndex is a position in sessions.Sessions. If the removed session was the selected one,
+        /// the first remaining session becomes selected; otherwise the selection stays. For example,
+        /// closing the selected index 2 of 3 leaves 2 sessions and selects index 0. With none left,
+        /// both session tabs are hidden and the Contacts pane is shown.
         /// </summary>
         void chatSessionPane_OnCloseChat(int nIndex)
         {
@@ -370,7 +371,8 @@ namespace WelleNo
                 }
                 else
                 {
-                    sessions.Sessions[0].IsSelected = true;
+                    if (sessions.GetSelected() == null)
+                        sessions.Sessions[0].IsSelected = true;
                     OnSessionsUpdated();
                     OnChatUpdated();
                 }
@@ -473,9 +475,11 @@ namespace WelleNo
                                 }
                                 else
                                 {
-                                    // The first remaining session becomes selected so the chat
-                                    // pane always has a session to show.
-                                    sessions.Sessions[0].IsSelected = true;
+                                    // If the removed session was the selected one, the first
+                                    // remaining session becomes selected so the chat pane always
+                                    // has a session to show.
+                                    if (sessions.GetSelected() == null)
+                                        sessions.Sessions[0].IsSelected = true;
                                     OnSessionsUpdated();
                                     break;
                                 }

@@ -147,8 +147,8 @@ namespace WelleNo
         {
             if (e.Key == Key.Return)
             {
-                // Return and LostFocus both commit the edit. Hiding the box right after Return can
-                // also move focus, so subscribers may get the same nickname twice.
+                // Return and LostFocus both commit the edit. The box is hidden before the focus
+                // moves, so the LostFocus that hiding causes commits nothing a second time.
                 lblLoggedInUser.Content = txtEditUserName.Text;
                 txtEditUserName.Visibility = Visibility.Hidden;
 
@@ -157,8 +157,8 @@ namespace WelleNo
             }
             else if (e.Key == Key.Escape)
             {
-                // Escape only hides the box. The label is unchanged, but a later LostFocus may
-                // still commit the typed text.
+                // Escape only hides the box. The label is unchanged, and the LostFocus that hiding
+                // causes finds the box hidden and commits nothing.
                 txtEditUserName.Visibility = Visibility.Hidden;
             }
         }
@@ -169,6 +169,9 @@ namespace WelleNo
         /// </summary>
         private void txtEditUserName_LostFocus(object sender, RoutedEventArgs e)
         {
+            // A box already hidden by Return or Escape has been committed or cancelled.
+            if (txtEditUserName.Visibility != Visibility.Visible)
+                return;
             lblLoggedInUser.Content = txtEditUserName.Text;
             txtEditUserName.Visibility = Visibility.Hidden;
 
@@ -208,6 +211,9 @@ namespace WelleNo
 
         private void txtEditPersonalMessage_LostFocus(object sender, RoutedEventArgs e)
         {
+            // A box already hidden by Return or Escape has been committed or cancelled.
+            if (txtEditPersonalMessage.Visibility != Visibility.Visible)
+                return;
             lblPersonalMessage.Content = txtEditPersonalMessage.Text;
             txtEditPersonalMessage.Visibility = Visibility.Hidden;
 

@@ -20,8 +20,8 @@ namespace WelleNo
 
         #region Private Fields
         /// <summary>
-        /// Only ever set to true, never reset, so once one save changes something, every later save
-        /// from this instance raises OnSettingsUpdated rather than OnSettingsSaved.
+        /// Cleared at the start of each SaveSettings, so it tells only whether the latest save
+        /// changed the stored credentials.
         /// </summary>
         private bool settingsChanged = false;
         #endregion
@@ -258,7 +258,7 @@ namespace WelleNo
             }
             else if (gateway == Xmpp.GatewayType.WindowsLive)
             {
-                eRegex = new System.Text.RegularExpressions.Regex(@"[A-Za-z0-9._%-]+@[A-Za-z0-9._%-]+\.[A-Za-z]{2,4}");
+                eRegex = new System.Text.RegularExpressions.Regex(@"^[A-Za-z0-9._%-]+@[A-Za-z0-9._%-]+\.[A-Za-z]{2,}$");
                 if (!eRegex.IsMatch(userName))
                 {
                     MessageBox.Show("Invalid email address provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -329,6 +329,7 @@ namespace WelleNo
         /// </summary>
         private void SaveSettings()
         {
+            this.settingsChanged = false;
             if (gateway == Xmpp.GatewayType.None)
             {
             }

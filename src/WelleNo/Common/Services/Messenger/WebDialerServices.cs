@@ -15,13 +15,18 @@ namespace WelleNo.Common.Services.Messenger
         public event StatusUpdated OnCallStatusChanged;
 
         /// <summary>
-        /// Setting this raises no event; OnDialerRegistered is never raised by this class.
+        /// Setting this to true raises OnDialerRegistered.
         /// </summary>
         bool registeredToSIP = false;
         public bool RegisteredToSIP
         {
             get { return registeredToSIP; }
-            set { registeredToSIP = value; }
+            set
+            {
+                registeredToSIP = value;
+                if (value && OnDialerRegistered != null)
+                    OnDialerRegistered();
+            }
         }
 
         bool isSomeCallActive = false;
