@@ -75,8 +75,7 @@ namespace Xmpp
         }
 
         /// <summary>
-        /// sessionId is not assigned to the new session, so GetSession and AddMessage can only find
-        /// it again if ChatSession sets its id some other way.
+        /// The new session gets sessionId, so GetSession and AddMessage find it again.
         /// </summary>
         public void AddSession(XmppId sessionId, string from, string message)
         {
@@ -84,6 +83,7 @@ namespace Xmpp
                 sessions = new List<ChatSession>();
 
             ChatSession session = new ChatSession();
+            session.id = sessionId;
             session.AddMessage(from, message);
             sessions.Add(session);
         }

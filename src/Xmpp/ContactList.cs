@@ -17,6 +17,11 @@ namespace Xmpp
         /// </summary>
         private List<ContactDetails> contactList;
         /// <summary>
+        /// Locked by the roster and presence updates and the sort; SortContacts swaps in a new
+        /// list, so the list itself would be a different lock object after each sort.
+        /// </summary>
+        private object contactListLock = new object();
+        /// <summary>
         /// single instance variable
         /// </summary>
         static ContactList singleInstanceOfContactList;
@@ -114,10 +119,9 @@ namespace Xmpp
         /// <param name="rosterItem"></param>
         public void Add(RosterItem rosterItem)
         {
-            // Roster and presence updates lock the list object, but SortContacts swaps in a new
-            // list, so later callers lock a different object than earlier ones. The readers below
-            // take no lock at all.
-            lock (contactList)
+            // Roster and presence updates take contactListLock, which SortContacts does not
+            // replace. The readers below take no lock at all.
+            lock (contactListLock)
             {
                 if (rosterItem.XID.Login == null)
                 {
@@ -202,7 +206,7 @@ namespace Xmpp
         /// <param name="presence"></param>
         public void Add(Presence presence)
         {
-            lock (contactList)
+            lock (contactListLock)
             {
                 // Presence arrives from a full JID with a resource; the contact is keyed on login
                 // and host only, so every resource of one account maps to one entry.
@@ -273,14 +277,16 @@ namespace Xmpp
         /// Three stable sorts from the least to the most significant key, so the final order is
         /// SortExpr (0 online before 1 offline), then Gateway, then Name. Putting the keys in a
         /// different order changes the grouping. The list is replaced with a new instance, so any
-        /// reference taken earlier from Contacts or a lock on the old list no longer refers to the
-        /// current list.
+        /// reference taken earlier from Contacts no longer refers to the current list.
         /// </summary>
         public void SortContacts()
         {
-            contactList = contactList.OrderBy(x => x.Name).ToList();
-            contactList = contactList.OrderBy(x => x.Gateway).ToList();
-            contactList = contactList.OrderBy(x => x.SortExpr).ToList();
+            lock (contactListLock)
+            {
+                contactList = contactList.OrderBy(x => x.Name).ToList();
+                contactList = contactList.OrderBy(x => x.Gateway).ToList();
+                contactList = contactList.OrderBy(x => x.SortExpr).ToList();
+            }
         }
 
         /// <summary>
@@ -510,7 +516,7 @@ namespace Xmpp
 
             if (cd != null)
             {
-                contactList.Remove(cd);
+                lock (contactListLock) { contactList.Remove(cd); }
             }
         }
 
@@ -652,16 +658,15 @@ namespace Xmpp
         public List<ContactDetails> Search(string searchKeyword)
         {
             List<ContactDetails> searchResult;
-            lock (contactList)
+            lock (contactListLock)
             {
                 if (string.IsNullOrEmpty(searchKeyword))
                 {
                     if (IxleLio.Configuration.GlobalConfiguration.ShowOfflineContacts)
                     {
-                        // With no keyword and offline contacts shown, the live list itself is
-                        // returned rather than a copy, so the caller sees later changes and can
-                        // mutate it.
-                        searchResult = contactList;
+                        // With no keyword and offline contacts shown, every contact is returned,
+                        // in a copy like the other searches.
+                        searchResult = contactList.ToList<ContactDetails>();
                     }
                     else
                     {

@@ -279,11 +279,13 @@ namespace Xmpp
         void connection_OnConnectionError(object sender, EventArgs e)
         {
             // This puts the client back to its state before a connection. Stream features are
-            // parsed again on the next connect, and the first-unregister rule applies again. The
-            // other sign-in flags are not reset here, only in Disconnect.
+            // parsed again on the next connect and go to OnConnectionEstablished, and the
+            // first-unregister rule applies again. The other sign-in flags are not reset here,
+            // only in Disconnect.
             parser.processStreamFeature = true;
             connection.Connected = false;
             bFirstTimeUnReg = true;
+            bNonPlainAuthStarted = false;
             if (OnConnectionError != null)
                 OnConnectionError(sender as Exception);
         }

@@ -268,13 +268,15 @@ namespace Xmpp {
 
 
     /// <summary>
-    /// Turns "%" and "\40" back into '@', so "a\40b" gives "a@b".
+    /// Turns "%" back into '@' and reverses what Escape writes, so "a\40b" gives "a@b" and
+    /// "a\20b" gives "a b"; "\5c" goes last, so an escaped backslash is not read again.
     /// </summary>
     public string Unescape(string login)
     {
       if (login == null)
         return null;
-      return login.Replace("%", "@").Replace("\\40", "@");
+      return login.Replace("%", "@").Replace("\\40", "@").Replace("\\20", " ").Replace("\\22", "\"").Replace("\\26", "&").Replace("\\27", "'")
+        .Replace("\\2f", "/").Replace("\\3a", ":").Replace("\\3c", "<").Replace("\\3e", ">").Replace("\\5c", "\\");
 
     }
 

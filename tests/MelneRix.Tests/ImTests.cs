@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using IxleLio.Configuration;
 using WelleNo;
@@ -58,6 +59,42 @@ namespace MelneRix.Tests
             {
                 GlobalConfiguration.ShowOfflineContacts = showOffline;
             }
+        }
+
+        /// <summary>
+        /// Presences of new contacts arrive on two clients' threads at once, each sorting the list
+        /// anew; every contact is kept.
+        /// </summary>
+        [Fact]
+        public void PresencesOnTwoThreads_EveryContactKept()
+        {
+            ContactList contactList = ContactList.GetInstance();
+            string[] logins = Enumerable.Range(0, 300).SelectMany(i => new[] { "imrun" + i, "imrox" + i }).ToArray();
+            try
+            {
+                Task.WaitAll(Task.Run(() => { foreach (string login in logins.Where(l => l.StartsWith("imrun"))) AddPresence(contactList, "<presence from='" + login + "@localhost/VDIM'/>"); }),
+                    Task.Run(() => { foreach (string login in logins.Where(l => l.StartsWith("imrox"))) AddPresence(contactList, "<presence from='" + login + "@localhost/VDIM'/>"); }));
+
+                Assert.Empty(logins.Where(login => contactList.GetIndex(new XmppId(login, "localhost")) == -1));
+            }
+            finally
+            {
+                foreach (string login in logins)
+                    contactList.Remove(new XmppId(login, "localhost"));
+            }
+        }
+
+        [Fact]
+        public void ChatSessions_SecondMessageOfAContact_JoinsItsSession()
+        {
+            ChatSessions sessions = ChatSessions.GetInstance();
+            int count = sessions.NumberOfSessions;
+
+            sessions.AddMessage(new XmppId("imsue", "localhost"), "imsue", "hi");
+            sessions.AddMessage(new XmppId("imsue", "localhost"), "imsue", "again");
+
+            Assert.Equal(count + 1, sessions.NumberOfSessions);
+            Assert.Equal(2, sessions.GetSession(new XmppId("imsue", "localhost")).Messages.Count);
         }
     }
 

@@ -210,7 +210,8 @@ namespace MelneRix.Tests
         #region DIGEST-MD5 sign-in
         /// <summary>
         /// The test plays a server that offers only DIGEST-MD5 and checks the client's digest the
-        /// RFC 2831 way from the password it knows.
+        /// RFC 2831 way from the password it knows. When the session then drops, connecting again
+        /// starts a new sign-in.
         /// </summary>
         [Fact]
         public void DigestMd5SignIn_BindsSession_AsksRoster()
@@ -221,6 +222,10 @@ namespace MelneRix.Tests
             XmppClient client = NewClient(user, password, ((IPEndPoint)listener.LocalEndpoint).Port);
             BlockingCollection<AutenticationResult> results = new BlockingCollection<AutenticationResult>();
             client.OnAuthenticationResponse += r => results.Add(r);
+            ManualResetEventSlim dropped = new ManualResetEventSlim();
+            client.OnConnectionError += ex => dropped.Set();
+            string features = "<?xml version='1.0'?><stream:stream xmlns='jabber:client' xmlns:stream='http://etherx.jabber.org/streams' id='s1' from='localhost' version='1.0'>"
+                + "<stream:features><mechanisms xmlns='urn:ietf:params:xml:ns:xmpp-sasl'><mechanism>DIGEST-MD5</mechanism></mechanisms></stream:features>";
             try
             {
                 client.Connect();
@@ -228,8 +233,7 @@ namespace MelneRix.Tests
                 {
                     LoopbackServer server = new LoopbackServer(socket.GetStream());
                     server.Receive("<stream:stream");
-                    server.Send("<?xml version='1.0'?><stream:stream xmlns='jabber:client' xmlns:stream='http://etherx.jabber.org/streams' id='s1' from='localhost' version='1.0'>"
-                        + "<stream:features><mechanisms xmlns='urn:ietf:params:xml:ns:xmpp-sasl'><mechanism>DIGEST-MD5</mechanism></mechanisms></stream:features>");
+                    server.Send(features);
                     Assert.Contains("mechanism='DIGEST-MD5'", server.Receive("/>"));
                     server.Send("<challenge xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + Base64("realm=\"" + realm + "\",nonce=\"" + nonce + "\",qop=\"auth\",charset=utf-8,algorithm=md5-sess") + "</challenge>");
 
@@ -257,6 +261,16 @@ namespace MelneRix.Tests
                     Assert.True(results.TryTake(out result, Timeout), "no sign-in answer");
                     Assert.Equal(AutenticationResult.Authorized, result);
                     Assert.Contains("jabber:iq:roster", server.Receive("</iq>"));
+                }
+
+                Assert.True(dropped.Wait(Timeout), "the dropped session was not reported");
+                client.Connect();
+                using (TcpClient socket = listener.AcceptTcpClient())
+                {
+                    LoopbackServer server = new LoopbackServer(socket.GetStream());
+                    server.Receive("<stream:stream");
+                    server.Send(features);
+                    Assert.Contains("mechanism='DIGEST-MD5'", server.Receive(">"));
                 }
             }
             finally

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using Xmpp;
 using Xmpp.Connectivity;
 using Xmpp.Protocol;
@@ -12,8 +14,8 @@ using Xunit;
 namespace MelneRix.Tests
 {
     /// <summary>
-    /// Rules the XMPP jobs rest on: reading stream features, splitting addresses, cutting the TCP
-    /// stream into packets, reporting a failed connection.
+    /// Rules the XMPP jobs rest on: reading stream features and stanzas, splitting addresses,
+    /// cutting the TCP stream into packets, reporting a failed connection.
     /// </summary>
     public class XmppRulesTests
     {
@@ -32,6 +34,57 @@ namespace MelneRix.Tests
         }
         #endregion
 
+        #region Stanzas
+        /// <summary>
+        /// Children that carry or inherit a namespace, as servers send them, a presence accepting
+        /// an add request, and a DIGEST-MD5 nonce holding '=' beside a token with no value.
+        /// </summary>
+        [Fact]
+        public void Stanzas_ParseNamespacedChildrenSubscribedAndNonce()
+        {
+            XElement roster = XElement.Parse("<query xmlns='jabber:iq:roster'><item jid='carol@localhost' subscription='both'><group>Friends</group></item></query>");
+            Assert.Equal(new[] { "Friends" }, new RosterItem(roster.Elements().First()).Groups);
+
+            XmppFileInfo file = IQ.Transfer.Parse(XElement.Parse("<si xmlns='http://jabber.org/protocol/si'><file xmlns='http://jabber.org/protocol/si/profile/file-transfer' name='a.txt' size='1022'/></si>"));
+            Assert.Equal("a.txt", file.FileName);
+            Assert.Equal(1022, file.FileSize);
+
+            XDocument subscribed = XDocument.Parse("<presence from='carol@localhost' to='alice@localhost' type='subscribed'/>");
+            Assert.Equal(Presence.PresenceType.Subscribed, Presence.Parse(subscribed.Elements(), subscribed).TypeEnum);
+
+            Challenge challenge = new Challenge();
+            challenge.Parse(new XElement("challenge", Convert.ToBase64String(Encoding.UTF8.GetBytes("realm=\"localhost\",nonce=\"T0E2TUc=\",qop=\"auth\",charset=utf-8,algorithm"))));
+            Assert.Contains("nonce=\"T0E2TUc=\"", challenge.Response("zoe", "secret"));
+        }
+
+        /// <summary>
+        /// A null packet, and replies no one listens for, leave the parser thread running.
+        /// </summary>
+        [Fact]
+        public void Parser_NullPacketAndUnhandledReplies_NextPacketParsed()
+        {
+            XmppParser parser = new XmppParser();
+            BlockingCollection<Presence> presences = new BlockingCollection<Presence>();
+            parser.OnPresenceReceived += p => presences.Add(p);
+            parser.StartPaser();
+            try
+            {
+                parser.AddPacket(null);
+                parser.AddPacket("<iq type='result' id='auth'/>");
+                parser.AddPacket("<iq type='result' id='reg2' from='msn.localhost' to='alice@localhost'/>");
+                parser.AddPacket("<presence from='carol@localhost/r'/>");
+
+                Presence presence;
+                Assert.True(presences.TryTake(out presence, 5000), "the parser stopped");
+                Assert.Equal("carol", presence.From.Login);
+            }
+            finally
+            {
+                parser.Stop();
+            }
+        }
+        #endregion
+
         #region Addresses
         [Theory]
         [InlineData("alice@localhost/VDIM", "alice", "localhost", "VDIM")]
@@ -39,6 +92,7 @@ namespace MelneRix.Tests
         [InlineData("msn.localhost", null, "msn.localhost", null)]
         [InlineData("msn.localhost/registered", null, "msn.localhost", "registered")]
         [InlineData("a/b@c", null, "a", "b@c")]
+        [InlineData("jo\\20o\\27neil\\3a\\5c2f@localhost", "jo o'neil:\\2f", "localhost", null)]
         public void XmppId_Parse_SplitsLoginHostResource(string text, string login, string host, string resource)
         {
             XmppId xid = new XmppId(text);

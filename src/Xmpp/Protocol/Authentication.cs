@@ -72,9 +72,8 @@ namespace Xmpp.Protocol
                     // "result".
                     if (att.Value.ToLower() == "error")
                     {
-                        // doc.Elements looks only at the document root, not at children of the iq
-                        // node.
-                        var errors = doc.Elements("error");
+                        // The error children of the iq node carry the code.
+                        var errors = node.Elements("error");
                         foreach (XElement error in errors)
                         {
                             XAttribute attrb = error.Attribute("code");
@@ -101,8 +100,7 @@ namespace Xmpp.Protocol
         }
 
         /// <summary>
-        /// Same rules as the string overload, but over nodes the caller has already parsed; error
-        /// children are still looked up on doc's root.
+        /// Same rules as the string overload, but over nodes the caller has already parsed.
         /// </summary>
         public static AutenticationResult ParseResponse(IEnumerable<XElement> nodes, XDocument doc) //Parsing Authentication return
         {
@@ -114,7 +112,7 @@ namespace Xmpp.Protocol
                 {
                     if (att.Value.ToLower() == "error")
                     {
-                        var errors = doc.Elements("error");
+                        var errors = node.Elements("error");
                         foreach (XElement error in errors)
                         {
                             XAttribute attrb = error.Attribute("code");

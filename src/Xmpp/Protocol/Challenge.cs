@@ -58,12 +58,12 @@ namespace Xmpp.Protocol
             {
                 foreach (string s in propValues)
                 {
-                    string[] a = s.Split('=');
+                    string[] a = s.Split(new char[] { '=' }, 2);
                     if (a[0] == "rspauth")
                     {
                         Step = ChallengeStep.Step2;
                     }
-                    if (ChallengeParameters.ContainsKey(a[0]))
+                    if (ChallengeParameters.ContainsKey(a[0]) && a.Length == 2)
                     {
                         ChallengeParameters[a[0]] = a[1].Trim('"');
                     }

@@ -375,7 +375,7 @@ namespace Xmpp.Protocol
 									}
 								}
 								break;
-							case "vcard":
+							case "vCard":
 								isvCard = true;
 								break;
 							case "session":
@@ -512,7 +512,7 @@ namespace Xmpp.Protocol
 				{
 					foreach (XElement xe in node.Elements())
 					{
-						switch (xe.Name.ToString())
+						switch (xe.Name.LocalName)
 						{
 							case "file":
 								foreach (XAttribute xa in xe.Attributes())
@@ -522,7 +522,7 @@ namespace Xmpp.Protocol
 										case "size":
 											try
 											{
-												xfi.FileSize = int.Parse(xa.Value);
+												xfi.FileSize = long.Parse(xa.Value);
 											}
 											catch
 											{

@@ -218,6 +218,10 @@ namespace Xmpp.Protocol
             {
                 presence.typeEnum = PresenceType.Unsubscribed;  
             }
+            else if (presence.type == "subscribed")
+            {
+                presence.typeEnum = PresenceType.Subscribed;
+            }
             else if(presence.type == "subscribe")
             {
                 presence.typeEnum = PresenceType.Subscribe;

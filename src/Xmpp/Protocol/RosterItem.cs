@@ -107,7 +107,7 @@ namespace Xmpp.Protocol
    
                 foreach (XElement e in node.Elements())
                 {
-                    string namespaceName = e.Name.ToString();
+                    string namespaceName = e.Name.LocalName;
                     switch (namespaceName)
                     {
                         case "group":

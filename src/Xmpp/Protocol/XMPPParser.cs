@@ -90,7 +90,7 @@ namespace Xmpp.Protocol
                         string queuePacket = string.Empty;
                         lock (packetQueue)
                         {
-                            if (packetQueue.Count > 0) { queuePacket = packetQueue.Dequeue().ToString(); }
+                            if (packetQueue.Count > 0) { queuePacket = packetQueue.Dequeue(); }
                         }
 
                         if (!string.IsNullOrEmpty(queuePacket)) { ProcessPacket(queuePacket); }
@@ -165,16 +165,12 @@ namespace Xmpp.Protocol
                                 {
                                     case IQ.IQResponse.ResponseType.ValidCredentialsResponse:
                                         {
-                                            // These handlers are called without a null check, so
-                                            // the auth and register cases throw if nobody has
-                                            // subscribed. This thread does not catch that
-                                            // exception.
-                                            OnAuthResult(Authentication.AutenticationResult.Authorized);
+                                            if (OnAuthResult != null) { OnAuthResult(Authentication.AutenticationResult.Authorized); }
                                             break;
                                         }
                                     case IQ.IQResponse.ResponseType.InvalidCredentialsResponse:
                                         {
-                                            OnAuthResult(Authentication.AutenticationResult.Unauthorized);
+                                            if (OnAuthResult != null) { OnAuthResult(Authentication.AutenticationResult.Unauthorized); }
                                             break;
                                         }
                                     case IQ.IQResponse.ResponseType.Roster:
@@ -195,17 +191,17 @@ namespace Xmpp.Protocol
                                         }
                                     case IQ.IQResponse.ResponseType.Register:
                                         {
-                                            OnRegisterSuccess(new XmppId(response.From), new XmppId(response.To));
+                                            if (OnRegisterSuccess != null) { OnRegisterSuccess(new XmppId(response.From), new XmppId(response.To)); }
                                             break;
                                         }
                                     case IQ.IQResponse.ResponseType.RegisterDenied:
                                         {
-                                            OnRegisterError(new XmppId(response.From), response.ErrorCode);
+                                            if (OnRegisterError != null) { OnRegisterError(new XmppId(response.From), response.ErrorCode); }
                                             break;
                                         }
                                     case IQ.IQResponse.ResponseType.Unregister:
                                         {
-                                            OnUnregisterSuccess(new XmppId(response.From), new XmppId(response.To));
+                                            if (OnUnregisterSuccess != null) { OnUnregisterSuccess(new XmppId(response.From), new XmppId(response.To)); }
                                             break;
                                         }
                                     case IQ.IQResponse.ResponseType.UnregisterAccountRequired:
