@@ -93,8 +93,7 @@ namespace Xmpp
 
             foreach (ChatSession session in sessions)
             {
-                // == is used on XmppId, so this is a reference comparison unless XmppId overloads
-                // the operator.
+                // XmppId overloads ==, so this compares the ids' text.
                 if (session.id == sessionId)
                 {
                     session.AddMessage(from, message);

@@ -104,8 +104,8 @@ namespace Xmpp
                     // 12 is the length of "[MESSAGEEND]"; the loop goes on with whatever follows
                     // the record and stops only when the remainder is exactly empty. Trailing
                     // characters that are not a whole record make the next pass throw.
-                    int messageTerminationsignal = text.IndexOf("[MESSAGEEND]") + 12;
-                    text = text.Substring(messageTerminationsignal, text.Length - messageTerminationsignal);
+                    int nextRecordStart = text.IndexOf("[MESSAGEEND]") + 12;
+                    text = text.Substring(nextRecordStart, text.Length - nextRecordStart);
                 }
             }
 
@@ -120,7 +120,7 @@ namespace Xmpp
         public void Add(RosterItem rosterItem)
         {
             // Roster and presence updates take contactListLock, which SortContacts does not
-            // replace. The readers below take no lock at all.
+            // replace. Of the readers below, only Search(string) takes it.
             lock (contactListLock)
             {
                 if (rosterItem.XID.Login == null)
@@ -143,7 +143,6 @@ namespace Xmpp
                 {
                     cd = new ContactDetails();
 
-                    XmppId idWithResource = new XmppId(rosterItem.XID.LoginEscape, rosterItem.XID.Host);
                     cd.XmppId = rosterItem.XID.ToString();
 
                     if (rosterItem.Name == null)
@@ -438,8 +437,6 @@ namespace Xmpp
         {
             if (string.IsNullOrEmpty(name))
                 return null;
-
-            new XmppId(name, "", null);
 
             
             // Matches by substring of the stored ID, not by equality, and gives null unless

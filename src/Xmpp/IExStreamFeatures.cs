@@ -18,9 +18,8 @@ namespace Xmpp
             {
                 xDoc = XDocument.Parse(packet, LoadOptions.None);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ex1 = ex.Message;
                 return;
             }
 

@@ -13,7 +13,7 @@ namespace Xmpp
         /// field.
         /// </summary>
         string name = string.Empty;
-        string firstName = string.Empty;
+        string formattedName = string.Empty;
         string bday;
         string nickName;
         string email;
@@ -44,9 +44,9 @@ namespace Xmpp
                 {
                     return nickName;
                 }
-                if (!string.IsNullOrEmpty(firstName))
+                if (!string.IsNullOrEmpty(formattedName))
                 {
-                    return firstName;
+                    return formattedName;
                 }
                 if (!string.IsNullOrEmpty(name))
                 {
@@ -95,9 +95,9 @@ namespace Xmpp
                     switch (child.Name.LocalName.ToLower())
                     {
                         case "fn":
-                            // The "fn" value goes into firstName as it is, without the CDATA
+                            // The "fn" value goes into formattedName as it is, without the CDATA
                             // stripping used for the other fields.
-                            firstName = child.Value;
+                            formattedName = child.Value;
                             break;
                         case "n":
                             if (child.HasElements)

@@ -29,13 +29,13 @@ namespace Xmpp
         /// </summary>
         public XmppAccount() { ; }
 
-        public XmppAccount(string user, string password, string resource, string alias, XmppServices service)
+        public XmppAccount(string user, string password, string resource, string host, XmppServices service)
         {
             this.user = user;
             this.password = password;
             this.resource = resource;
-            // The alias argument is stored as the host, so it becomes the domain part of XID.
-            this.host = alias;
+            // The host becomes the domain part of XID.
+            this.host = host;
             this.service = service;
         }
         #endregion

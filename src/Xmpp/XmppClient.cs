@@ -33,8 +33,8 @@ namespace Xmpp
 
         /// <summary>
         /// While true, roster removals caused by unregistering a gateway drop contacts silently and
-        /// do not raise OnRosterItemRemoved. Only UnregisterService sets it, and only after the
-        /// first call since connecting.
+        /// do not raise OnRosterItemRemoved. Only UnregisterService would set it, and only while
+        /// bFirstTimeUnReg is false, which it never is.
         /// </summary>
         bool UnRegStarted = false;
         bool Authenticated = false;
@@ -57,8 +57,8 @@ namespace Xmpp
         bool bNonPlainAuthStarted = false;
 
         /// <summary>
-        /// Stays true until a connection error or Disconnect. Because nothing shown ever clears it,
-        /// UnregisterService never sets UnRegStarted in this file.
+        /// Set again by a connection error and by Disconnect, and never cleared, so
+        /// UnregisterService never sets UnRegStarted.
         /// </summary>
         bool bFirstTimeUnReg = true;
 
@@ -1152,26 +1152,26 @@ namespace Xmpp
         /// <summary>
         /// The second parameter is never used. This behaves exactly like the one-argument overload.
         /// </summary>
-        public static GatewayType GetGatewayType(string p, bool btemp)
+        public static GatewayType GetGatewayType(string host, bool btemp)
         {
             GatewayType Gateway = GatewayType.None;
-            if (p.StartsWith("msn"))
+            if (host.StartsWith("msn"))
                 Gateway = GatewayType.WindowsLive;
-            else if (p.StartsWith("yahoo"))
+            else if (host.StartsWith("yahoo"))
                 Gateway = GatewayType.Yahoo;
-            else if (p.StartsWith("gtalk"))
+            else if (host.StartsWith("gtalk"))
                 Gateway = GatewayType.Google;
-            else if (p.StartsWith("skype"))
+            else if (host.StartsWith("skype"))
                 Gateway = GatewayType.Skype;
-            else if (p.StartsWith("aim"))
+            else if (host.StartsWith("aim"))
                 Gateway = GatewayType.AIM;
-            else if (p.StartsWith("icq"))
+            else if (host.StartsWith("icq"))
                 Gateway = GatewayType.Icq;
-            else if (p.StartsWith("twitter"))
+            else if (host.StartsWith("twitter"))
                 Gateway = GatewayType.Twitter;
-            else if (p.StartsWith("vsip"))
+            else if (host.StartsWith("vsip"))
                 Gateway = GatewayType.VSip;
-            else if (p.StartsWith("chat.facebook"))
+            else if (host.StartsWith("chat.facebook"))
                 Gateway = GatewayType.Facebook;
             return Gateway;
         }
@@ -1180,26 +1180,26 @@ namespace Xmpp
         /// Facebook needs "chat.facebook", which is not what GetGatewayName produces. A null host
         /// throws.
         /// </summary>
-        public static GatewayType GetGatewayType(string p)
+        public static GatewayType GetGatewayType(string host)
         {
             GatewayType Gateway = GatewayType.None;
-            if (p.StartsWith("msn"))
+            if (host.StartsWith("msn"))
                 Gateway = GatewayType.WindowsLive;
-            else if (p.StartsWith("yahoo"))
+            else if (host.StartsWith("yahoo"))
                 Gateway = GatewayType.Yahoo;
-            else if (p.StartsWith("gtalk"))
+            else if (host.StartsWith("gtalk"))
                 Gateway = GatewayType.Google;
-            else if (p.StartsWith("skype"))
+            else if (host.StartsWith("skype"))
                 Gateway = GatewayType.Skype;
-            else if (p.StartsWith("aim"))
+            else if (host.StartsWith("aim"))
                 Gateway = GatewayType.AIM;
-            else if (p.StartsWith("icq"))
+            else if (host.StartsWith("icq"))
                 Gateway = GatewayType.Icq;
-            else if (p.StartsWith("twitter"))
+            else if (host.StartsWith("twitter"))
                 Gateway = GatewayType.Twitter;
-            else if (p.StartsWith("vsip"))
+            else if (host.StartsWith("vsip"))
                 Gateway = GatewayType.VSip;
-            else if (p.StartsWith("chat.facebook"))
+            else if (host.StartsWith("chat.facebook"))
                 Gateway = GatewayType.Facebook;
             return Gateway;
         }

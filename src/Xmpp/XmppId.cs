@@ -118,9 +118,9 @@ namespace Xmpp {
 				throw new XmppIdFormatException(xmppstrid);
 			}
 
-			login = _login == null ? null : _login;
+			login = _login;
 			host = _host;
-			resource = _resource == null ? null : _resource;
+			resource = _resource;
 		}
 
 

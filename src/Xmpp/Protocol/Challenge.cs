@@ -85,8 +85,7 @@ namespace Xmpp.Protocol
         {
             string strText = Response(username, password);
             
-            string response = "<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + Convert.ToBase64String(Encoding.UTF8.GetBytes(strText)) + "</response>";
-            return response;
+            return "<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>" + Convert.ToBase64String(Encoding.UTF8.GetBytes(strText)) + "</response>";
         }
 
         public string Response(string userName, string password)
@@ -182,13 +181,13 @@ namespace Xmpp.Protocol
 
             strA1 = sb.ToString();
 
-            byte[] prefArray = Encoding.UTF8.GetBytes(strA1);
+            byte[] a1Suffix = Encoding.UTF8.GetBytes(strA1);
 
-            byte[] testArray = new byte[a1.Length + prefArray.Length];
-            System.Array.Copy(a1, 0, testArray, 0, a1.Length);
-            System.Array.Copy(prefArray, 0, testArray, a1.Length, prefArray.Length);
+            byte[] a1Input = new byte[a1.Length + a1Suffix.Length];
+            System.Array.Copy(a1, 0, a1Input, 0, a1.Length);
+            System.Array.Copy(a1Suffix, 0, a1Input, a1.Length, a1Suffix.Length);
 
-            a1 = new MD5CryptoServiceProvider().ComputeHash(testArray);
+            a1 = new MD5CryptoServiceProvider().ComputeHash(a1Input);
 
             sb.Remove(0, sb.Length);
             sb.Append("AUTHENTICATE:");
@@ -243,16 +242,12 @@ namespace Xmpp.Protocol
             // only one response is sent per challenge, so nc is always 1
             int _nc = 1;
 
-            string ncString = _nc.ToString().PadLeft(8, '0');
-
-            return ncString;
+            return _nc.ToString().PadLeft(8, '0');
         }
 
         private string GenerateDigestUri()
         {
-            string digestUri = "xmpp/" + ChallengeParameters["realm"];
-
-            return digestUri;
+            return "xmpp/" + ChallengeParameters["realm"];
         }
 
         private string AddQuotes(string s)

@@ -359,7 +359,7 @@ namespace Xmpp.Protocol
 				{
 					foreach (XElement xe in node.Elements())
 					{
-						switch (xe.Name.LocalName.ToString())
+						switch (xe.Name.LocalName)
 						{
 							case "query":
 								if (xe.HasAttributes == true)
@@ -486,7 +486,7 @@ namespace Xmpp.Protocol
 				sb.Append("' type='");
 				sb.Append("error");
 				sb.Append("' to='");				
-				sb.Append(EscapeXml((string)toXID));
+				sb.Append(EscapeXml(toXID));
 				sb.Append("' id='");
 				if (id != null)
 				{

@@ -126,7 +126,7 @@ namespace Xmpp.Protocol
             string packet = string.Empty;
             lock (packetQueue)
             {
-                packet = packetQueue.Dequeue().ToString();
+                packet = packetQueue.Dequeue();
             }
 
             ProcessPacket(packet);
@@ -246,7 +246,7 @@ namespace Xmpp.Protocol
                                             {
                                                 XmppFileInfo xfile = IQ.Transfer.Parse(file);
                                                 xfile.Id = iq.Id;
-                                                xfile.From = (XmppId)iq.From;
+                                                xfile.From = iq.From;
                                                 if (OnIncomingTransfer != null)
                                                     OnIncomingTransfer(xfile);
                                                 // Return, not break: the first file offer ends

@@ -87,7 +87,7 @@ namespace Xmpp.Protocol
                     switch (attrib.Name.ToString())
                     {
                         case "jid":
-                            this.xid = (XmppId)attrib.Value;
+                            this.xid = attrib.Value;
                             this.gateway = XmppClient.GetGatewayType(this.xid.Host, true);
                             break;
                         case "name":
@@ -107,8 +107,8 @@ namespace Xmpp.Protocol
    
                 foreach (XElement e in node.Elements())
                 {
-                    string namespaceName = e.Name.LocalName;
-                    switch (namespaceName)
+                    string localName = e.Name.LocalName;
+                    switch (localName)
                     {
                         case "group":
                             if (this.groups == null) this.groups = new List<string>();

@@ -249,7 +249,7 @@ namespace Xmpp.Protocol
                                                 {
                                                     XmppFileInfo info = IQ.Transfer.Parse(x);
                                                     info.Id = response.Id;
-                                                    info.From = (XmppId)response.From;
+                                                    info.From = response.From;
                                                     if (OnIncomingTransfer != null) { OnIncomingTransfer(info); }
                                                     break;
                                                 }

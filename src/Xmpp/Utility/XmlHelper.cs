@@ -19,10 +19,7 @@ namespace Xmpp.Utility
             // node is null or has no such child.
             if ( node == null ) return String.Empty;
 
-            XElement child = node;
-            if ( child == null ) return String.Empty;
-
-            IEnumerable<XElement> selected = child.Elements( name );
+            IEnumerable<XElement> selected = node.Elements( name );
             if ( selected == null ) return String.Empty;
 
             foreach ( XElement result in selected )
