@@ -90,7 +90,7 @@ namespace DraveRo
         {
             CallHistoryBindableItem ctrl =
                     (CallHistoryBindableItem)d;
-            ctrl.lblCallTime.Content = (string)e.NewValue;
+            ctrl.lblCallTime.Content = e.NewValue;
            }
 
         private static object CoerceCallTimeText(DependencyObject d, object value)

@@ -54,28 +54,27 @@ namespace DraveRo
         }
 
         /// <summary>
-        /// Registered as "SMSSentTime" despite the CallTime names in the code. It updates the
-        /// sent-time label the same way the contact number does.
+        /// Updates the sent-time label the same way the contact number does.
         /// </summary>
-        public static readonly DependencyProperty CallTimeBindableTextProperty = DependencyProperty.Register("SMSSentTime", typeof(string),
+        public static readonly DependencyProperty SMSSentTimeBindableTextProperty = DependencyProperty.Register("SMSSentTime", typeof(string),
        typeof(SMSHistoryBindableListItem),
        new FrameworkPropertyMetadata(String.Empty,
        FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsRender,
-       new PropertyChangedCallback(OnCallTimeChanged), new CoerceValueCallback(CoerceCallTimeText)));
+       new PropertyChangedCallback(OnSMSSentTimeChanged), new CoerceValueCallback(CoerceSMSSentTimeText)));
 
         public string SMSSentTime
         {
-            get { return (string)GetValue(CallTimeBindableTextProperty); }
-            set { SetValue(CallTimeBindableTextProperty, value); }
+            get { return (string)GetValue(SMSSentTimeBindableTextProperty); }
+            set { SetValue(SMSSentTimeBindableTextProperty, value); }
         }
 
-        private static void OnCallTimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnSMSSentTimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             SMSHistoryBindableListItem lbi = (SMSHistoryBindableListItem)d;
-            lbi.lblSMSSentTime.Content = (string)e.NewValue;
+            lbi.lblSMSSentTime.Content = e.NewValue;
         }
 
-        private static object CoerceCallTimeText(DependencyObject d, object value)
+        private static object CoerceSMSSentTimeText(DependencyObject d, object value)
         {
             return value;
         }

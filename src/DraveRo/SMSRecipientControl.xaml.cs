@@ -21,10 +21,10 @@ namespace DraveRo
         /// <summary>
         /// The recipient's number as shown; the send pane rewrites it when it formats the numbers.
         /// </summary>
-        public string ContactName
+        public string ContactNumber
         {
-            get { return lblContactName.Text; }
-            set { lblContactName.Text = value; }
+            get { return lblContactNumber.Text; }
+            set { lblContactNumber.Text = value; }
         }
 
         #endregion

@@ -64,9 +64,9 @@ namespace DraveRo
             DependencyPropertyChangedEventArgs e)
         {
             // The cast holds because the property is registered only on this type.
-            SMSRecipientListItem textBlock = (SMSRecipientListItem)d;
+            SMSRecipientListItem item = (SMSRecipientListItem)d;
             // The label shows the value after coercion; a null set here leaves the label empty.
-            textBlock.lblName.Content = (string)e.NewValue;
+            item.lblName.Content = e.NewValue;
         }
 
         /// <summary>
@@ -134,9 +134,9 @@ namespace DraveRo
             DependencyPropertyChangedEventArgs e)
         {
             // Safe cast for the same reason as in OnContactNameChanged.
-            SMSRecipientListItem textBlock = (SMSRecipientListItem)d;
+            SMSRecipientListItem item = (SMSRecipientListItem)d;
             // The number is shown as given, with no formatting or validation.
-            textBlock.lblNumber.Content = (string)e.NewValue;
+            item.lblNumber.Content = e.NewValue;
         }
 
         /// <summary>

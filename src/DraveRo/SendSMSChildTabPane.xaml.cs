@@ -153,7 +153,7 @@ namespace DraveRo
                     if (contactContainer.Child != null && contactContainer.Child is SMSRecipientControl)
                     {
                         SMSRecipientControl smsContact = contactContainer.Child as SMSRecipientControl;
-                        smsContact.ContactName = smsContact.ContactName.Trim().Replace("(", "").Replace(")", "").Replace("-" , "").Replace(" ", "");
+                        smsContact.ContactNumber = smsContact.ContactNumber.Trim().Replace("(", "").Replace(")", "").Replace("-" , "").Replace(" ", "");
                     }
                 }
             }
@@ -169,7 +169,7 @@ namespace DraveRo
                     if (contactContainer.Child != null && contactContainer.Child is SMSRecipientControl)
                     {
                         SMSRecipientControl smsContact = contactContainer.Child as SMSRecipientControl;
-                        smsContact.ContactName = DraveRo.Common.GlobalClass.GetDialedNumberForUSCanada(smsContact.ContactName);
+                        smsContact.ContactNumber = DraveRo.Common.GlobalClass.GetDialedNumberForUSCanada(smsContact.ContactNumber);
                     }
                 }
             }
@@ -185,7 +185,7 @@ namespace DraveRo
                     if (contactContainer.Child != null && contactContainer.Child is SMSRecipientControl)
                     {
                         SMSRecipientControl smsContact = contactContainer.Child as SMSRecipientControl;
-                        if (DraveRo.Common.GlobalClass.IsInternationalFormat(smsContact.ContactName) == false)
+                        if (DraveRo.Common.GlobalClass.IsInternationalFormat(smsContact.ContactNumber) == false)
                         {
                             return false;
                         }
@@ -206,7 +206,7 @@ namespace DraveRo
                     if (contactContainer.Child != null && contactContainer.Child is SMSRecipientControl)
                     {
                         SMSRecipientControl smsContact = contactContainer.Child as SMSRecipientControl;
-                        smsRecipients += smsContact.ContactName + ";";
+                        smsRecipients += smsContact.ContactNumber + ";";
                     }
                 }
             }
@@ -244,7 +244,7 @@ namespace DraveRo
             {
                 try
                 {
-                    // This rewrites each ContactName in place, so the converted number is what
+                    // This rewrites each ContactNumber in place, so the converted number is what
                     // gets joined and posted below.
                     ValidateNumbersForUSCanadaDialPlan();
                 }
@@ -352,7 +352,7 @@ namespace DraveRo
 
             SMSRecipientControl smsContact = new SMSRecipientControl();
             smsContact.OnRemoveContact += new SMSRecipientControl.RemoveContact(smsContact_OnRemoveContact);
-            smsContact.ContactName = number;
+            smsContact.ContactNumber = number;
             InlineUIContainer container = new InlineUIContainer();
             container.Child = smsContact;
             // The typing box shrinks to leave room for recipient controls; it is widened back once

@@ -29,7 +29,7 @@ namespace DraveRo.Common
         public static bool FormatCheck(string text, StringBuilder msg, StringBuilder intNumber)
         {
             string[] nums = text.Replace("\r", "").Replace("\n", "").Split(';');
-            bool isValid = false;
+            bool hasInvalidNumber = false;
             for (int i = 0; i < nums.Length; i++)
             {
                 //validate each number here
@@ -39,7 +39,7 @@ namespace DraveRo.Common
                     if (!IsValidNumber(new StringBuilder(nums[i].Trim())))
                     {
                         msg.Append(nums[i].Trim() + "\r\n");
-                        isValid = true;
+                        hasInvalidNumber = true;
                     }
                     else
                     {
@@ -47,7 +47,7 @@ namespace DraveRo.Common
                     }
                 }
             }
-            return isValid;
+            return hasInvalidNumber;
         }
 
         /// <summary>
@@ -60,19 +60,19 @@ namespace DraveRo.Common
             if (number.Length == 0)
                 return false;
 
-            bool flag = true;
+            bool isValid = true;
             for (int i = 0; i < number.Length; i++)
             {
                 if (!Char.IsNumber(number[i]))
                 {
                     if (i != 0 || number[i] != '+')
                     {
-                        flag = false;
+                        isValid = false;
                         break;
                     }
                 }
             }
-            return flag;
+            return isValid;
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace DraveRo.Common
         public static bool ValidateNumber(string mainStr, StringBuilder msg, StringBuilder intNumber)
         {
             string[] nums = mainStr.Replace("\r", "").Replace("\n", "").Split(';');
-            bool isValid = false;
+            bool hasInvalidNumber = false;
             for (int i = 0; i < nums.Length; i++)
             {
                 //validate each number here
@@ -95,7 +95,7 @@ namespace DraveRo.Common
                     if (!GlobalClass.IsValidNumber(new StringBuilder(nums[i].Trim())) || nums[i].Trim().Length<4)
                     {
                         msg.Append(nums[i].Trim() + "\r\n");
-                        isValid = true;
+                        hasInvalidNumber = true;
                     }
                     else
                     {
@@ -103,7 +103,7 @@ namespace DraveRo.Common
                         if (!GlobalClass.IsInternationalFormat(number))
                         {
                             msg.Append(nums[i].Trim() + "\r\n");
-                            isValid = true;
+                            hasInvalidNumber = true;
                         }
                         else
                         {
@@ -112,7 +112,7 @@ namespace DraveRo.Common
                     }
                 }
             }
-            return isValid;
+            return hasInvalidNumber;
         }
         /// <summary>
         /// Checks the number for international format

@@ -278,23 +278,23 @@ namespace DraveRo.Configuration
         /// <returns>XmlElement</returns>
         private XmlElement GetGatewayNode(XmlDocument xmlDoc, string GatewayName, string UserName, string Password, bool autoLogin)
         {
-            XmlElement xmlWLNode = xmlDoc.CreateElement("Gateway");
-            xmlWLNode.SetAttribute("name", GatewayName);
+            XmlElement xmlGatewayNode = xmlDoc.CreateElement("Gateway");
+            xmlGatewayNode.SetAttribute("name", GatewayName);
 
-            XmlElement xmlWLUserNode = xmlDoc.CreateElement("Username");
-            xmlWLUserNode.InnerText = UserName;
-            XmlElement xmlWLPassNode = xmlDoc.CreateElement("Password");
+            XmlElement xmlUserNode = xmlDoc.CreateElement("Username");
+            xmlUserNode.InnerText = UserName;
+            XmlElement xmlPassNode = xmlDoc.CreateElement("Password");
             // The inner layer that LoadGatewaySettings reverses with FromBase64String and then
             // Decrypt.
-            xmlWLPassNode.InnerText = CustomEncryption.GetBase64String(CustomEncryption.Encrypt(Password));
-            XmlElement xmlWLAutoLoginNode = xmlDoc.CreateElement("AutoLogin");
-            xmlWLAutoLoginNode.InnerText = (autoLogin ? "1" : "0");
+            xmlPassNode.InnerText = CustomEncryption.GetBase64String(CustomEncryption.Encrypt(Password));
+            XmlElement xmlAutoLoginNode = xmlDoc.CreateElement("AutoLogin");
+            xmlAutoLoginNode.InnerText = (autoLogin ? "1" : "0");
 
-            xmlWLNode.AppendChild(xmlWLUserNode);
-            xmlWLNode.AppendChild(xmlWLPassNode);
-            xmlWLNode.AppendChild(xmlWLAutoLoginNode);
+            xmlGatewayNode.AppendChild(xmlUserNode);
+            xmlGatewayNode.AppendChild(xmlPassNode);
+            xmlGatewayNode.AppendChild(xmlAutoLoginNode);
 
-            return xmlWLNode;
+            return xmlGatewayNode;
         }
 
         /// <summary>

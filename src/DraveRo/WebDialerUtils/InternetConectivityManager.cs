@@ -59,11 +59,11 @@ namespace DraveRo.WebDialerUtils
 
         private void CheckForInternetConnectivityThreadFunction()
         {
-            System.Net.HttpWebRequest HTTPWR = (HttpWebRequest)HttpWebRequest.Create(InternetConectivityURL);
+            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(InternetConectivityURL);
             // ReadWriteTimeout only limits stream reads and writes, not the wait for the response
             // itself.
-            HTTPWR.ReadWriteTimeout = 30 * 1000;
-            HTTPWR.BeginGetResponse(new AsyncCallback(DoHTTPGetResponseCallback), HTTPWR);
+            request.ReadWriteTimeout = 30 * 1000;
+            request.BeginGetResponse(new AsyncCallback(DoHTTPGetResponseCallback), request);
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace DraveRo.WebDialerUtils
 
             // Initialize an event watcher and subscribe to events that match this query 
 
-            managementEventWatcher = new ManagementEventWatcher((EventQuery)wqlEventQuery);
+            managementEventWatcher = new ManagementEventWatcher(wqlEventQuery);
 
             // Set up the delegate that will handle events intercepted by the watcher. 
 

@@ -47,8 +47,7 @@ namespace DraveRo.WebDialerUtils
                 using (System.Net.WebClient client = new System.Net.WebClient())
                 {
                     client.CachePolicy = policy;
-                    byte[] data = client.DownloadData(url);
-                    return data;
+                    return client.DownloadData(url);
                 }
             }
             catch (Exception)

@@ -104,8 +104,7 @@ namespace DraveRo.WebDialerUtils
             }
             catch
             {
-                string message = "Runtime exception occurred while logging into the SIP.";
-                System.Console.Write(message);
+                System.Console.Write("Runtime exception occurred while logging into the SIP.");
             }
 
             WelleNo.CommandLine cmdLine = WelleNo.CommandLine.GetInstance();
@@ -242,12 +241,12 @@ namespace DraveRo.WebDialerUtils
             if (recordingDevice.Length > 31)
                 recordingDevice = recordingDevice.Substring(0, 31);
 
-            string status = dll_setSoundDevice(playbackDevice, recordingDevice).ToString();
+            dll_setSoundDevice(playbackDevice, recordingDevice);
         }
 
         public void ReinitializeSoundDevice()
         {
-            string status = dll_reinitializeSoundDevices().ToString();
+            dll_reinitializeSoundDevices();
         }
     }
 }
