@@ -115,7 +115,7 @@ namespace WelleNo
         /// Shows a message box and returns false on the first rule that fails. Gateways with no
         /// case always pass.
         /// </summary>
-        private bool ValidateContactToAdd(string number, Xmpp.GatewayType gateway)
+        private bool ValidateContactToAdd(string userId, Xmpp.GatewayType gateway)
         {
             Regex MyRegularExpression;
             switch (gateway)
@@ -124,7 +124,7 @@ namespace WelleNo
                     // The plus needs at least one digit, so an id left empty once the caller strips
                     // its spaces is turned away here.
                     MyRegularExpression = new Regex("(^[0-9]+$)");
-                    if (!MyRegularExpression.IsMatch(number))
+                    if (!MyRegularExpression.IsMatch(userId))
                     {
                         MessageBox.Show("Invalid phone number provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return false;
@@ -134,7 +134,7 @@ namespace WelleNo
                 case Xmpp.GatewayType.WindowsLive:
                     // Anchored, so the whole input must be the address.
                     MyRegularExpression = new Regex(@"^[A-Za-z0-9._%-]+@[A-Za-z0-9._%-]+\.[A-Za-z]{2,}$");
-                    if (!MyRegularExpression.IsMatch(number))
+                    if (!MyRegularExpression.IsMatch(userId))
                     {
                         MessageBox.Show("Invalid email address provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return false;
@@ -145,7 +145,7 @@ namespace WelleNo
                     // Allows 1 to 40 characters from letters, digits and . _ % - @, so the email
                     // address the label asks for passes.
                     MyRegularExpression = new Regex(@"^[a-zA-Z0-9._%@-]{1,40}$");
-                    if (!MyRegularExpression.IsMatch(number))
+                    if (!MyRegularExpression.IsMatch(userId))
                     {
                         MessageBox.Show("Invalid GTalk id provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return false;
@@ -154,7 +154,7 @@ namespace WelleNo
 
                 case Xmpp.GatewayType.Yahoo:
                     MyRegularExpression = new Regex(@"^[a-zA-Z0-9._%@-]{1,40}$");
-                    if (!MyRegularExpression.IsMatch(number))
+                    if (!MyRegularExpression.IsMatch(userId))
                     {
                         MessageBox.Show("Invalid Yahoo! id provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return false;
@@ -163,7 +163,7 @@ namespace WelleNo
 
                 case Xmpp.GatewayType.Skype:
                     MyRegularExpression = new Regex(@"^[a-zA-Z0-9._%-]{1,40}$");
-                    if (!MyRegularExpression.IsMatch(number))
+                    if (!MyRegularExpression.IsMatch(userId))
                     {
                         MessageBox.Show("Invalid Skype name provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return false;
@@ -172,7 +172,7 @@ namespace WelleNo
 
                 case Xmpp.GatewayType.AIM:
                     MyRegularExpression = new Regex(@"^[a-zA-Z0-9._%-]{1,40}$");
-                    if (!MyRegularExpression.IsMatch(number))
+                    if (!MyRegularExpression.IsMatch(userId))
                     {
                         MessageBox.Show("Invalid AIM screen name provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return false;
@@ -181,7 +181,7 @@ namespace WelleNo
 
                 case Xmpp.GatewayType.Icq:
                     MyRegularExpression = new Regex(@"^[a-zA-Z0-9._%-]{1,40}$");
-                    if (!MyRegularExpression.IsMatch(number))
+                    if (!MyRegularExpression.IsMatch(userId))
                     {
                         MessageBox.Show("Invalid ICQ address provided.", CommandLine.GetInstance().CompanyName, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return false;

@@ -69,63 +69,63 @@ namespace WelleNo
 
             // Registry.GetValue returns the default only when the value is missing; if the whole
             // key is missing it returns null, and these string fields then hold null.
-            String testRegister = "HKEY_CURRENT_USER\\Software\\Zenbenex\\MelneRix";
-            this.CompanyName = (string)Registry.GetValue(testRegister, "CompanyName", string.Empty);
+            String registryKey = "HKEY_CURRENT_USER\\Software\\Zenbenex\\MelneRix";
+            this.CompanyName = (string)Registry.GetValue(registryKey, "CompanyName", string.Empty);
 
-            this.IMServerHost = (string)Registry.GetValue(testRegister, "IMServer", string.Empty);
+            this.IMServerHost = (string)Registry.GetValue(registryKey, "IMServer", string.Empty);
             // Each port is stored as a string value; the cast throws InvalidCastException if it
             // was written as a DWORD.
-            string IMPort = (string)Registry.GetValue(testRegister, "IMServerPort", string.Empty);
+            string IMPort = (string)Registry.GetValue(registryKey, "IMServerPort", string.Empty);
             // int.Parse throws on an empty, missing or non-numeric value, so a missing port fails
             // construction and GetInstance with it.
             this.IMServerPort = int.Parse(IMPort);
 
-            this.FacebookServerHost = (string)Registry.GetValue(testRegister, "FBServer", string.Empty);
-            string fbPort = (string)Registry.GetValue(testRegister, "FBServerPort", string.Empty);
+            this.FacebookServerHost = (string)Registry.GetValue(registryKey, "FBServer", string.Empty);
+            string fbPort = (string)Registry.GetValue(registryKey, "FBServerPort", string.Empty);
             this.FacebookServerPort = int.Parse(fbPort);
 
-            this.PresenceServerHost = (string)Registry.GetValue(testRegister, "PresenceServer", string.Empty);
-            string presencePort = (string)Registry.GetValue(testRegister, "PresenceServerPort", string.Empty);
+            this.PresenceServerHost = (string)Registry.GetValue(registryKey, "PresenceServer", string.Empty);
+            string presencePort = (string)Registry.GetValue(registryKey, "PresenceServerPort", string.Empty);
             this.PresenceServerPort = int.Parse(presencePort);
 
-            this.SIPServer = (string)Registry.GetValue(testRegister, "SIPServer", string.Empty);
-            string sipPort = (string)Registry.GetValue(testRegister, "SIPPort", string.Empty);
+            this.SIPServer = (string)Registry.GetValue(registryKey, "SIPServer", string.Empty);
+            string sipPort = (string)Registry.GetValue(registryKey, "SIPPort", string.Empty);
             this.SIPServerPort = int.Parse(sipPort);
 
-            this.ApplicationUpdateURL = (string)Registry.GetValue(testRegister, "ApplicationUpdateURL", string.Empty);
+            this.ApplicationUpdateURL = (string)Registry.GetValue(registryKey, "ApplicationUpdateURL", string.Empty);
             // Read once here; GetLastUpdateCheckedDateTime rereads the registry, so this copy can
             // go stale after an update check.
-            this.LastUpdateCheckedAt = (string)Registry.GetValue(testRegister, "LastUpdateCheckedAt", string.Empty);
-            this.ApplicationDownloadURL = (string)Registry.GetValue(testRegister, "ApplicationDownloadURL", string.Empty);
+            this.LastUpdateCheckedAt = (string)Registry.GetValue(registryKey, "LastUpdateCheckedAt", string.Empty);
+            this.ApplicationDownloadURL = (string)Registry.GetValue(registryKey, "ApplicationDownloadURL", string.Empty);
 
-            this.CallHistoryURL = (string)Registry.GetValue(testRegister, "CallHistoryURL", string.Empty);
-            this.ContactListURL = (string)Registry.GetValue(testRegister, "ContactListURL", string.Empty);
-            this.SMSHistoryURL = (string)Registry.GetValue(testRegister, "SMSHistoryURL", string.Empty);
-            this.BuyCreditURL = (string)Registry.GetValue(testRegister, "BuyCreditURL", string.Empty);
-            this.SendSMSURL = (string)Registry.GetValue(testRegister, "SendSMSURL", string.Empty);
-            this.GetRegisteredNumberURL = (string)Registry.GetValue(testRegister, "RegisteredNumberURL", string.Empty);
-            this.GetCountryCodeURL = (string)Registry.GetValue(testRegister, "CountryCodeURL", string.Empty);
-            this.SupportedGatewayURL = (string)Registry.GetValue(testRegister, "SupportedGatewaysURL", string.Empty);
-            this.CheckBalanceURL = (string)Registry.GetValue(testRegister, "CheckBalanceURL", string.Empty);
-            this.GetStartedURL = (string)Registry.GetValue(testRegister, "GetStartedURL", string.Empty);
-            this.ForgotPasswordURL = (string)Registry.GetValue(testRegister, "ForgotPasswordURL", string.Empty);
-            this.MyAccountURL = (string)Registry.GetValue(testRegister, "MyAccountURL", string.Empty);
-            this.ContactsSyncURL = (string)Registry.GetValue(testRegister, "ContactsSyncURL", string.Empty);
-            this.OAuthGeneratorURL = (string)Registry.GetValue(testRegister, "OAuthGeneratorURL", string.Empty);
-            this.UpdateStatusURL = (string)Registry.GetValue(testRegister, "UpdateStatusURL", string.Empty);
-            this.FriendsTimelineURL = (string)Registry.GetValue(testRegister, "FriendsTimelineURL", string.Empty);
-            this.DirectMessageURL = (string)Registry.GetValue(testRegister, "DirectMessageURL", string.Empty);
-            this.StatusRetweetURL = (string)Registry.GetValue(testRegister, "StatusRetweetURL", string.Empty);
-            this.StatusReplyURL = (string)Registry.GetValue(testRegister, "StatusReplyURL", string.Empty);
-            this.PrivacyPolicy = (string)Registry.GetValue(testRegister, "PrivacyPolicy", string.Empty);
-            this.TermsOfUse = (string)Registry.GetValue(testRegister, "TermsOfUse", string.Empty);
-            this.Build = (string)Registry.GetValue(testRegister, "Build", string.Empty);
-            this.Version = (string)Registry.GetValue(testRegister, "Version", string.Empty);
+            this.CallHistoryURL = (string)Registry.GetValue(registryKey, "CallHistoryURL", string.Empty);
+            this.ContactListURL = (string)Registry.GetValue(registryKey, "ContactListURL", string.Empty);
+            this.SMSHistoryURL = (string)Registry.GetValue(registryKey, "SMSHistoryURL", string.Empty);
+            this.BuyCreditURL = (string)Registry.GetValue(registryKey, "BuyCreditURL", string.Empty);
+            this.SendSMSURL = (string)Registry.GetValue(registryKey, "SendSMSURL", string.Empty);
+            this.GetRegisteredNumberURL = (string)Registry.GetValue(registryKey, "RegisteredNumberURL", string.Empty);
+            this.GetCountryCodeURL = (string)Registry.GetValue(registryKey, "CountryCodeURL", string.Empty);
+            this.SupportedGatewayURL = (string)Registry.GetValue(registryKey, "SupportedGatewaysURL", string.Empty);
+            this.CheckBalanceURL = (string)Registry.GetValue(registryKey, "CheckBalanceURL", string.Empty);
+            this.GetStartedURL = (string)Registry.GetValue(registryKey, "GetStartedURL", string.Empty);
+            this.ForgotPasswordURL = (string)Registry.GetValue(registryKey, "ForgotPasswordURL", string.Empty);
+            this.MyAccountURL = (string)Registry.GetValue(registryKey, "MyAccountURL", string.Empty);
+            this.ContactsSyncURL = (string)Registry.GetValue(registryKey, "ContactsSyncURL", string.Empty);
+            this.OAuthGeneratorURL = (string)Registry.GetValue(registryKey, "OAuthGeneratorURL", string.Empty);
+            this.UpdateStatusURL = (string)Registry.GetValue(registryKey, "UpdateStatusURL", string.Empty);
+            this.FriendsTimelineURL = (string)Registry.GetValue(registryKey, "FriendsTimelineURL", string.Empty);
+            this.DirectMessageURL = (string)Registry.GetValue(registryKey, "DirectMessageURL", string.Empty);
+            this.StatusRetweetURL = (string)Registry.GetValue(registryKey, "StatusRetweetURL", string.Empty);
+            this.StatusReplyURL = (string)Registry.GetValue(registryKey, "StatusReplyURL", string.Empty);
+            this.PrivacyPolicy = (string)Registry.GetValue(registryKey, "PrivacyPolicy", string.Empty);
+            this.TermsOfUse = (string)Registry.GetValue(registryKey, "TermsOfUse", string.Empty);
+            this.Build = (string)Registry.GetValue(registryKey, "Build", string.Empty);
+            this.Version = (string)Registry.GetValue(registryKey, "Version", string.Empty);
             // The field name and the registry value name differ here, as they also do for
             // IMServer, FBServer, SIPPort, RegisteredNumberURL, CountryCodeURL and
             // SupportedGatewaysURL.
-            this.ReleaseVersion = (string)Registry.GetValue(testRegister, "BuildVersion", string.Empty);
-            this.InternetConnectivityURL = (string)Registry.GetValue(testRegister, "InternetConnectivityURL", string.Empty);
+            this.ReleaseVersion = (string)Registry.GetValue(registryKey, "BuildVersion", string.Empty);
+            this.InternetConnectivityURL = (string)Registry.GetValue(registryKey, "InternetConnectivityURL", string.Empty);
 
         }
 
@@ -168,8 +168,8 @@ namespace WelleNo
         {
             try
             {
-                String testRegister = "HKEY_CURRENT_USER\\Software\\Zenbenex\\MelneRix";
-                string dateTime = (string)Registry.GetValue(testRegister, "LastUpdateCheckedAt", string.Empty);
+                String registryKey = "HKEY_CURRENT_USER\\Software\\Zenbenex\\MelneRix";
+                string dateTime = (string)Registry.GetValue(registryKey, "LastUpdateCheckedAt", string.Empty);
                 if (string.IsNullOrEmpty(dateTime))
                 {
                     return DateTime.Now;
@@ -196,8 +196,8 @@ namespace WelleNo
         {
             try
             {
-                String testRegister = "HKEY_CURRENT_USER\\Software\\Zenbenex\\MelneRix";
-                Registry.SetValue(testRegister, "LastUpdateCheckedAt", DateTime.Now);
+                String registryKey = "HKEY_CURRENT_USER\\Software\\Zenbenex\\MelneRix";
+                Registry.SetValue(registryKey, "LastUpdateCheckedAt", DateTime.Now);
             }
             catch (Exception ex)
             {

@@ -412,10 +412,10 @@ namespace WelleNo
             WebDialerServices.GetInstance().IsSomeCallActive = true;
             // A SIP URI such as "sip:12345@host" is reduced to "12345". The part after the first
             // ':' is kept, and then only the part before '@'. Input without ':' is left as it is.
-            int number = incomingCallNumber.IndexOf(":");
-            if (number >= 0)
+            int colonIndex = incomingCallNumber.IndexOf(":");
+            if (colonIndex >= 0)
             {
-                incomingCallNumber = incomingCallNumber.Substring(number + 1, incomingCallNumber.Length - number - 1);
+                incomingCallNumber = incomingCallNumber.Substring(colonIndex + 1, incomingCallNumber.Length - colonIndex - 1);
 
                 int pos = incomingCallNumber.IndexOf("@");
                 if (pos >= 0)
@@ -808,9 +808,8 @@ namespace WelleNo
                 {
                     zenbenexSIP.DialDTMF(szDigit);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string message = ex.Message;
                 }
                 return;
             }
@@ -847,9 +846,9 @@ namespace WelleNo
             if (caretIndex > 0)
             {
                 string currentText = txtNumberToDial.Text;
-                string one = currentText.Substring(0, caretIndex - 1);
-                string two = currentText.Substring(caretIndex, currentText.Length - caretIndex);
-                txtNumberToDial.Text = one + two;
+                string textBefore = currentText.Substring(0, caretIndex - 1);
+                string textAfter = currentText.Substring(caretIndex, currentText.Length - caretIndex);
+                txtNumberToDial.Text = textBefore + textAfter;
                 txtNumberToDial.SelectionStart = caretIndex - 1;
                 return;
             }
@@ -1088,7 +1087,6 @@ namespace WelleNo
         private void OnRecentCallHistoryUpdated()
         {
             int index = 1;
-            int count = recentCallHistory.Numbers.Count;
 
             lbRecentCallHistory.Items.Clear();
             foreach (RecentContact contact in recentCallHistory.Numbers)

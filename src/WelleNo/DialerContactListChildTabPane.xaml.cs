@@ -219,8 +219,7 @@ namespace WelleNo
 				if (!bPresenceRosterReceived)
 				{
 					LoggedInUserInfo userinfo = LoggedInUserInfo.GetInstance();
-					PresenceType uStatus = userinfo.OnlineStatus;
-					presenceClient.SetMyPresence(uStatus, userinfo.PersonalMessage);
+					presenceClient.SetMyPresence(userinfo.OnlineStatus, userinfo.PersonalMessage);
 					presenceClient.RegisterService(presenceClient.Account.User, presenceClient.Account.Password, GatewayType.VSip);
 				}
 				bPresenceRosterReceived = true;

@@ -318,7 +318,7 @@ namespace WelleNo
 			}
 			GlobalConfiguration.ShowOfflineContacts = Settings.Default.ShowOffline;
 
-			if (GlobalConfiguration.ContactsGroupingOrder == 0)
+			if (GlobalConfiguration.ContactsGroupingOrder == GlobalConfiguration.ContactsGrouping.Status)
 			{
 				this.cmbGroupContacts.SelectedIndex = 0;
 			}

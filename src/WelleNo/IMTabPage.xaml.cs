@@ -824,8 +824,7 @@ namespace WelleNo
                 if (!bFacebookRosterReceived)
                 {
                     LoggedInUserInfo loggedInUserInfo = LoggedInUserInfo.GetInstance();
-                    Xmpp.Protocol.Presence.PresenceType presence = loggedInUserInfo.OnlineStatus;
-                    facebookClient.SetMyPresence(presence, loggedInUserInfo.PersonalMessage);
+                    facebookClient.SetMyPresence(loggedInUserInfo.OnlineStatus, loggedInUserInfo.PersonalMessage);
                     facebookClient.GetMyVCard();
                 }
 
@@ -969,8 +968,7 @@ namespace WelleNo
                 if (!bRosterReceived)
                 {
                     LoggedInUserInfo loggedInUserInfo = LoggedInUserInfo.GetInstance();
-                    Xmpp.Protocol.Presence.PresenceType presence = loggedInUserInfo.OnlineStatus;
-                    client.SetMyPresence(presence, loggedInUserInfo.PersonalMessage);
+                    client.SetMyPresence(loggedInUserInfo.OnlineStatus, loggedInUserInfo.PersonalMessage);
                     client.GetMyVCard();
                 }
 
@@ -1013,8 +1011,7 @@ namespace WelleNo
                 if (!bRosterReceived)
                 {
                     LoggedInUserInfo loggedInUserInfo = LoggedInUserInfo.GetInstance();
-                    Xmpp.Protocol.Presence.PresenceType presence = loggedInUserInfo.OnlineStatus;
-                    client.SetMyPresence(presence, loggedInUserInfo.PersonalMessage);
+                    client.SetMyPresence(loggedInUserInfo.OnlineStatus, loggedInUserInfo.PersonalMessage);
                     client.GetMyVCard();
                 }
 

@@ -55,9 +55,9 @@ namespace WelleNo
 
         private void txtWhatsInYouMind_KeyUp(object sender, KeyEventArgs e)
         {
-            // Shows the characters left out of the 140 allowed by MaxLength in the XAML; 25 typed
-            // characters show 115. It refreshes only on key up or when called directly.
-            this.lblCharacterCount.Content = (140 - txtWhatsInYouMind.Text.Length).ToString();
+            // Shows the characters left out of the 140 allowed by MaxLength; 25 typed characters
+            // show 115. It refreshes only on key up or when called directly.
+            this.lblCharacterCount.Content = (txtWhatsInYouMind.MaxLength - txtWhatsInYouMind.Text.Length).ToString();
         }
 
         public void StopAnimation()
