@@ -12,7 +12,6 @@ using WelleNo.WebDialerUtils;
 using Xmpp;
 using Xmpp.Protocol;
 using static Xmpp.Protocol.Authentication;
-using static Xmpp.Protocol.Presence;
 using IxleLio.UI.Common;
 using System.Windows.Threading;
     
